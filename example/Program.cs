@@ -1,0 +1,21 @@
+// The host's part: makes the stand-in working context and project, loads the project's DLCs by
+// class name and calls the library with the user's input. One command per area.
+using System;
+
+namespace Example
+{
+    internal static class Program
+    {
+        [STAThread]
+        private static int Main(string[] args)
+        {
+            string command = args.Length > 0 ? args[0] : string.Empty;
+            switch (command)
+            {
+                default:
+                    Console.Error.WriteLine("usage: Example.exe <command> ...  (see README.md)");
+                    return 2;
+            }
+        }
+    }
+}
