@@ -275,7 +275,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.AsyncRequ
                 
                 // At most one request per cycle is in flight; a slow reply delays the next without
                 // queuing more.
-                if (requestController == null || requestController.State == RequestState.Finished)
+                if (requestController == null || requestController.State != RequestState.Queued)
                 {
                     object ressource = requestImplementation.NextRessource(cachedData);
                     requestController = handler.Request(ressource, behaviourDelegate, callback, RequestOptions.IgnoreCached, synchronizeInvoke, 0);

@@ -549,7 +549,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.AsyncRequ
             bool callAgainDeferred = false;
 
             // Milliseconds to ticks: 1 ms is 10000 ticks, so 2000 ms gives 20000000 ticks.
-            long ticksLifespan = lifespan * 10000;
+            long ticksLifespan = lifespan * 10000L;
 
             lock (m_SyncObj)
             {
