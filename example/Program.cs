@@ -12,6 +12,7 @@ namespace Example
             string command = args.Length > 0 ? args[0] : string.Empty;
             switch (command)
             {
+                case "requests": return RequestsCommand.Run(args);
                 default:
                     Console.Error.WriteLine("usage: Example.exe <command> ...  (see README.md)");
                     return 2;
