@@ -33,7 +33,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.CompileCa
             {
                 // The cache service locates the serializer by this name, so it must match the
                 // serializer type's full name.
-                String serializerDlc = "Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utility." + 
+                String serializerDlc = "Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.CompileCache." + 
                     "NcmCompileCacheSerializer";
                 return serializerDlc;
             }
@@ -44,8 +44,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.CompileCa
 
         public void Dispose()
         {
-            // Passing false leaves Cache untouched, so the entries stay in place after Dispose.
-            Dispose(false);
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
 

@@ -26,7 +26,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Diagnosti
         /// <summary>
         /// Classname of this Dlc
         /// </summary>
-        private readonly string m_ClassName = "Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Diagnostic.DiagnosticIntegrationDlc";
+        private readonly string m_ClassName = "Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Diagnostic.DiagnosticsIntegrationDlc";
 
         /// <summary>
         /// Our Workingcontext
