@@ -74,7 +74,8 @@ namespace Siemens.Welrator.HwConfiguration.Basics.SystemData
     }
 
     /// <summary>
-    /// Keeps entries in memory by reference; an entry is only stored when its serializer DLC can be loaded.
+    /// Keeps entries in memory by reference; an entry is only stored when its serializer DLC can be loaded
+    /// in the service's working context.
     /// </summary>
     public sealed class CacheService : DlcBase, ICacheService
     {
@@ -163,7 +164,8 @@ namespace Siemens.Welrator.HwConfiguration.Basics.SystemData
         {
             lock (m_Serializers)
             {
-                if (className == null)
+                // A detached service has no context to load serializers from.
+                if (className == null || WorkingContext == null)
                 {
                     return null;
                 }
