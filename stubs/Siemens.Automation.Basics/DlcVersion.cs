@@ -11,30 +11,17 @@ namespace Siemens.Automation.Basics
         /// </summary>
         public DlcVersion(int major, int minor, int build, int revision)
         {
-            Major = major;
-            Minor = minor;
-            Build = build;
-            Revision = revision;
+            m_Version = new System.Version(major, minor, build, revision);
         }
 
-        /// <summary>Gets the major part.</summary>
-        public int Major { get; }
-
-        /// <summary>Gets the minor part.</summary>
-        public int Minor { get; }
-
-        /// <summary>Gets the build part.</summary>
-        public int Build { get; }
-
-        /// <summary>Gets the revision part.</summary>
-        public int Revision { get; }
+        private readonly System.Version m_Version;
 
         /// <summary>
         /// Gets the version as "major.minor.build.revision".
         /// </summary>
         public override string ToString()
         {
-            return Major + "." + Minor + "." + Build + "." + Revision;
+            return m_Version.ToString();
         }
     }
 }

@@ -125,11 +125,19 @@ namespace Siemens.Automation.ObjectFrame
         }
 
         /// <summary>
-        /// Gives the proposal, or the proposal with "_1", "_2", ... when a living child of the parent already has that name.
+        /// Gives the proposal, or the proposal with "_1", "_2", ... when another living child of the parent has that value of the attribute.
         /// </summary>
-        internal string GetUniqueName(ICoreObject parent, string proposal)
+        internal string UniqueValue(ICoreObject parent, string attributeName, string proposal, ICoreObject except)
         {
-            var taken = new HashSet<string>(Children(parent).Select(child => child.Name), StringComparer.OrdinalIgnoreCase);
+            var taken = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            foreach (StoredObject sibling in Children(parent).Where(child => !ReferenceEquals(child, except)))
+            {
+                if (sibling.TryRead(attributeName, out string value) && value != null)
+                {
+                    taken.Add(value);
+                }
+            }
+
             string candidate = proposal;
             for (int suffix = 1; taken.Contains(candidate); suffix++)
             {

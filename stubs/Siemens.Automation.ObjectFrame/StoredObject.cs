@@ -30,9 +30,9 @@ namespace Siemens.Automation.ObjectFrame
             Id = id;
             Type = type;
             Parent = parent;
-            m_Attributes[s_Name] = new Attribute(typeof(string), name, false, true);
-            m_Attributes[s_Subtype] = new Attribute(typeof(string), subtype, false, true);
-            m_Attributes[s_ModifiedTime] = new Attribute(typeof(DateTime), DateTime.UtcNow, false, true);
+            m_Attributes[s_Name] = new Attribute(typeof(string), name, false);
+            m_Attributes[s_Subtype] = new Attribute(typeof(string), subtype, false);
+            m_Attributes[s_ModifiedTime] = new Attribute(typeof(DateTime), DateTime.UtcNow, false);
         }
 
         public event EventHandler<ConfigObjectEventArgs> ObjectChanged;
@@ -203,7 +203,7 @@ namespace Siemens.Automation.ObjectFrame
 
         public int AddAnyAttribute<T>(string name, Type attributeType, T value, bool readOnly, bool persistent)
         {
-            var attribute = new Attribute(attributeType ?? typeof(T), value, readOnly, persistent);
+            var attribute = new Attribute(attributeType ?? typeof(T), value, readOnly);
             if (!attribute.Fits(value))
             {
                 return -2;
@@ -226,7 +226,7 @@ namespace Siemens.Automation.ObjectFrame
         {
             lock (m_Attributes)
             {
-                return m_Attributes.TryGetValue(name, out Attribute attribute) ? new AttributeProperties(attribute.Type, attribute.ReadOnly, attribute.Persistent) : null;
+                return m_Attributes.TryGetValue(name, out Attribute attribute) ? new AttributeProperties(attribute.Type) : null;
             }
         }
 
@@ -245,22 +245,7 @@ namespace Siemens.Automation.ObjectFrame
                 return new NameServiceResult(ReturnCode.ProposalInvalid, null);
             }
 
-            var taken = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            foreach (StoredObject sibling in Project.Children(Parent).Where(item => !ReferenceEquals(item, this)))
-            {
-                if (sibling.TryRead(attributeName, out string value) && value != null)
-                {
-                    taken.Add(value);
-                }
-            }
-
-            string candidate = proposal;
-            for (int suffix = 1; taken.Contains(candidate); suffix++)
-            {
-                candidate = proposal + "_" + suffix;
-            }
-
-            return new NameServiceResult(ReturnCode.CheckMakesSenseButUniquenessIsNotGuaranteed, candidate);
+            return new NameServiceResult(ReturnCode.CheckMakesSenseButUniquenessIsNotGuaranteed, Project.UniqueValue(Parent, attributeName, proposal, this));
         }
 
         public IConfigLinkCollection GetLinkCollection(int relation)
@@ -322,12 +307,11 @@ namespace Siemens.Automation.ObjectFrame
 
         private sealed class Attribute
         {
-            public Attribute(Type type, object value, bool readOnly, bool persistent)
+            public Attribute(Type type, object value, bool readOnly)
             {
                 Type = type;
                 Value = value;
                 ReadOnly = readOnly;
-                Persistent = persistent;
             }
 
             public Type Type { get; }
@@ -335,8 +319,6 @@ namespace Siemens.Automation.ObjectFrame
             public object Value { get; set; }
 
             public bool ReadOnly { get; }
-
-            public bool Persistent { get; }
 
             public bool Fits(object value)
             {

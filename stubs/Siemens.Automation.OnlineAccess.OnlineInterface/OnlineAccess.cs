@@ -9,10 +9,7 @@ namespace Siemens.Automation.OnlineAccess.OnlineInterface
     public enum OnlineAccessResult
     {
         /// <summary>The access succeeded.</summary>
-        Ok,
-
-        /// <summary>The access failed.</summary>
-        Error
+        Ok
     }
 
     /// <summary>

@@ -119,7 +119,7 @@ namespace Siemens.Welrator.HwConfiguration.Basics.Basics.Actions
                 }
 
                 CoreContext project = CoreContext.Of(parent);
-                item.Target = project.CreateObject(item.TypeInfo, string.Empty, project.GetUniqueName(parent, item.TypeInfo.ObjectType), parent, RelationId.Children);
+                item.Target = project.CreateObject(item.TypeInfo, string.Empty, project.UniqueValue(parent, "Name", item.TypeInfo.ObjectType, null), parent, RelationId.Children);
                 made++;
             }
 

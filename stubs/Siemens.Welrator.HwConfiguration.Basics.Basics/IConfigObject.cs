@@ -56,7 +56,7 @@ namespace Siemens.Welrator.HwConfiguration.Basics.Basics
         /// <param name="attributeType">The attribute's type; null takes the type of <typeparamref name="T"/>.</param>
         /// <param name="value">The first value.</param>
         /// <param name="readOnly">Whether writes are refused.</param>
-        /// <param name="persistent">Kept with the attribute's properties.</param>
+        /// <param name="persistent">Accepted as the host's callers pass it; everything is kept in memory.</param>
         int AddAnyAttribute<T>(string name, Type attributeType, T value, bool readOnly, bool persistent);
 
         /// <summary>Gets the properties of an attribute, or null when there is no such attribute.</summary>
@@ -80,21 +80,13 @@ namespace Siemens.Welrator.HwConfiguration.Basics.Basics
     /// </summary>
     public class AttributeProperties
     {
-        internal AttributeProperties(Type type, bool readOnly, bool persistent)
+        internal AttributeProperties(Type type)
         {
             Type = type;
-            ReadOnly = readOnly;
-            Persistent = persistent;
         }
 
         /// <summary>Gets the attribute's type.</summary>
         public Type Type { get; }
-
-        /// <summary>Gets whether writes are refused.</summary>
-        public bool ReadOnly { get; }
-
-        /// <summary>Gets whether the attribute was added as persistent.</summary>
-        public bool Persistent { get; }
     }
 
     /// <summary>

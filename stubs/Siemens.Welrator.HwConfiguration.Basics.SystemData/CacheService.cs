@@ -13,10 +13,7 @@ namespace Siemens.Welrator.HwConfiguration.Basics.SystemData
     public enum CacheScope
     {
         /// <summary>The engineer's session.</summary>
-        Engineer,
-
-        /// <summary>The project.</summary>
-        Project
+        Engineer
     }
 
     /// <summary>
