@@ -8,6 +8,8 @@ using Siemens.Automation.Basics;
 
 namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
 {
+    using Grid = Siemens.Automation.UI.Controls.Grid.Grid;
+
     /// <summary>
     /// description of one coulmn
     /// </summary>

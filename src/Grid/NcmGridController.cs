@@ -19,6 +19,9 @@ using Siemens.Welrator.HwConfiguration.Basics.DlcManager;
 
 namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
 {
+    using Grid = Siemens.Automation.UI.Controls.Grid.Grid;
+    using SelectionMode = Siemens.Automation.UI.Controls.Grid.SelectionMode;
+
     /// <summary>
     /// This class helps standard dialogs to handle a table within the dialog.
     /// NcmGridController compiles and starts an NcmGridController and wires it all together.
@@ -375,8 +378,8 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
         public void OnObjectChanged()
         {
             if (m_Container == null || m_Container.ConfigObject == null || m_Container.ConfigObject.ConfigObject.CoreObject.IsDeleted
-                || m_Container.ConfigObject.ConfigObject.HwcnBasicsFacade.EngineeringSystemState.HasFlag(Basics.Basics.EngineeringSystemStates.IsDisposing)
-                || m_Container.ConfigObject.ConfigObject.HwcnBasicsFacade.EngineeringSystemState.HasFlag(Basics.Basics.EngineeringSystemStates.IsLoading))
+                || m_Container.ConfigObject.ConfigObject.HwcnBasicsFacade.EngineeringSystemState.HasFlag(global::Siemens.Welrator.HwConfiguration.Basics.Basics.EngineeringSystemStates.IsDisposing)
+                || m_Container.ConfigObject.ConfigObject.HwcnBasicsFacade.EngineeringSystemState.HasFlag(global::Siemens.Welrator.HwConfiguration.Basics.Basics.EngineeringSystemStates.IsLoading))
             {
                 return;
             }
@@ -836,7 +839,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
             data.Handled = true;
             List<NcmGridSetting> settings = null;
             // Extra cell settings are applied only when the write succeeded.
-            data.Written = data.Method(data.Item, data.Value, out settings);
+            data.Written = data.Method(data.Item, data.Value, ref settings);
             if (data.Written && (settings != null))
             {
                 OnCellConfig(args["NcmGrid_Cmd_SetValue_Sender"], new NcmGridConfigCellEventArgs(settings));

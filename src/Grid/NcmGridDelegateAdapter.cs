@@ -127,7 +127,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
 				List<NcmGridSetting> list = null;
 				// Cell settings are applied only when the delegate returns true and hands back a
 				// non-null list.
-				if (m_InitConditionals(this.Item, out list))
+				if (m_InitConditionals(this.Item, ref list))
 				{
 					if (list != null)
 					{
