@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using Siemens.Automation.Basics;
+using Siemens.Automation.ObjectFrame;
 using Siemens.Welrator.HwConfiguration.Basics.Basics;
 using Siemens.Welrator.HwConfiguration.Basics.Utilities;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid;
@@ -23,7 +24,9 @@ namespace Example
         public static int Run(string[] args)
         {
             WorkingContext context = new WorkingContext();
-            IConfigObject configObject = ExampleHost.NewConfigObject();
+            CoreContext project = CorePersistence.CreateProject(context, "Project");
+            IConfigObject configObject = project.CreateObject("Example.Firewall", string.Empty, "Firewall_1", project.EnvironmentRootObject, RelationId.None);
+            configObject.AttributeAccess.AddAnyAttribute<CoreBlob>(s_Blob, typeof(CoreBlob), null, false, true);
             NcmGridContainer seed = new NcmGridContainer(configObject, s_Blob, new RuleFactory());
             seed.Add(new RuleItem { Name = "Web server", Address = "192.168.0.10", Network = "192.168.0.0/24", Protocol = "tcp", Log = true });
             seed.Add(new RuleItem { Name = "Name server", Address = "10.0.0.53", Network = "10.0.0.0/8", Protocol = "udp" });

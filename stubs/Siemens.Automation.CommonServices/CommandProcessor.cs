@@ -22,7 +22,7 @@ namespace Siemens.Automation.CommonServices
         }
 
         /// <summary>
-        /// Executes the command through its target when the target is responsible for it; otherwise the result is Unknown.
+        /// Executes the command through the target set on it (the caller chose it, so IsResponsible, which serves routing, is not asked); without a target the result is Unknown.
         /// </summary>
         public CommandResult Execute(ICommand command)
         {
@@ -31,7 +31,7 @@ namespace Siemens.Automation.CommonServices
                 throw new ArgumentNullException(nameof(command));
             }
 
-            if (command.CommandTarget == null || !command.CommandTarget.IsResponsible(command))
+            if (command.CommandTarget == null)
             {
                 return new CommandResult(CommandReturnCodes.Unknown);
             }

@@ -101,7 +101,7 @@ namespace Ncm.Utilities.Tests.Grid
 
         public GridTests()
         {
-            this.m_ConfigObject = GridTestHost.NewConfigObject();
+            this.m_ConfigObject = GridTestHost.NewConfigObject(this.m_Context, s_Blob, "Other");
             NcmGridContainer seed = new NcmGridContainer(this.m_ConfigObject, s_Blob, new RuleFactory());
             seed.Add(new RuleItem { Name = "alpha", On = true });
             seed.Add(new RuleItem { Name = "beta" });
@@ -236,7 +236,7 @@ namespace Ncm.Utilities.Tests.Grid
             ICommand command = processor.CreateCommand("Common.Delete");
             command.CommandTarget = grid.CommandTarget;
             command.WorkingContext = this.m_Context;
-            return grid.CommandTarget.Execute(command);
+            return processor.Execute(command);
         }
 
         private string[] Stored()
