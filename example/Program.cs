@@ -13,6 +13,7 @@ namespace Example
             switch (command)
             {
                 case "requests": return RequestsCommand.Run(args);
+                case "certificate": return CertificateCommand.Run(args);
                 default:
                     Console.Error.WriteLine("usage: Example.exe <command> ...  (see README.md)");
                     return 2;

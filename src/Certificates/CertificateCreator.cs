@@ -624,7 +624,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Certifica
 						if (!id.HasValue)
 						{
 							var eAw = new ErrorAndWarning(new MultiLanguageString("CertificateIndexOutOfBound", typeof(ErrorMessageResource)),
-								ErrorAndWarnings.Severity.Warning);
+								Severity.Warning);
 							errorWarningList.Add(eAw);
 							// This is just a fallback, in the multicertificate store every certificate ID should be used once
 							id = MaxCertificateId;

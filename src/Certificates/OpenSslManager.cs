@@ -25,6 +25,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Certifica
     using Siemens.Welrator.HwConfiguration.Basics.Utilities;
     using Siemens.Welrator.HwConfiguration.Model;
     using Siemens.Welrator.HwConfiguration.SecurityNg.Model;
+    using CipherMode = Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSsl.CipherMode;
 
     internal class OpenSslManager : DlcBase, IOpenSslManager
     {
@@ -498,10 +499,17 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Certifica
 
                         if ((pkcs12.Certificate.PrivateCertKey != null) && (certificate.PrivateKey == null))
                         {
-                            using (OpenSslWrapperRSA rsa = pkcs12.Certificate.PrivateCertKey.GetRsa())
+                            if (pkcs12.Certificate.PrivateCertKey.CryptoKeyType == CryptoKeyType.EC)
                             {
-                                string privateKeyAsPEM = rsa.PrivateKeyAsPEM;
-                                certificate.PrivateKey = CertificateUtils.StringToByteArray(privateKeyAsPEM);
+                                certificate.PrivateKey = CertificateUtils.StringToByteArray(pkcs12.Certificate.PrivateCertKey.PrivateKeyAsPEM);
+                            }
+                            else
+                            {
+                                using (OpenSslWrapperRSA rsa = pkcs12.Certificate.PrivateCertKey.GetRsa())
+                                {
+                                    string privateKeyAsPEM = rsa.PrivateKeyAsPEM;
+                                    certificate.PrivateKey = CertificateUtils.StringToByteArray(privateKeyAsPEM);
+                                }
                             }
                         }
                         certificates.Add(certificate);
@@ -1609,7 +1617,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Certifica
 
             if (!certificateObject.IsDeleted)
             {
-                errors = CertCreator.SetCertificateAttributes(certificateObject.GetConfigObject(), newCertificate, _certificateCategory);
+                errors = CertCreator.SetCertificateAttributes(certificateObject.GetConfigObject(), newCertificate, _certificateCategory, false);
 
                 if (caId > 0)  // set new root cert
                 {
@@ -1651,7 +1659,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Certifica
                 return false;
             }
 
-            IList<ErrorAndWarning> errors = CertCreator.SaveCertificate(newCertificate, coreObject);
+            IList<ErrorAndWarning> errors = CertCreator.SaveCertificate(newCertificate, coreObject, false);
 
             return (errors != null) && !(errors.Count > 0);
         }

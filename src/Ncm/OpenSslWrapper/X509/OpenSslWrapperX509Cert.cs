@@ -171,7 +171,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.X509
                 return true;
             }
 
-            byte[] keyId = AuthorityKeyIdentifier.GetInstance(X509ExtensionUtilities.FromExtensionValue(akid)).GetKeyIdentifier();
+            byte[] keyId = AuthorityKeyIdentifier.GetInstance(X509ExtensionUtilities.FromExtensionValue(akid)).KeyIdentifier?.GetOctets();
             return keyId == null || Arrays.AreEqual(keyId, SubjectKeyIdentifier.GetInstance(X509ExtensionUtilities.FromExtensionValue(skid)).GetKeyIdentifier());
         }
 
