@@ -6,9 +6,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security;
 using Siemens.Automation.Basics;
+using Siemens.Automation.DomainModel;
+using Siemens.Automation.ObjectFrame;
+using Siemens.Welrator.HwConfiguration.Basics.Basics;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSsl;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.Base.Crypt;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.Utils;
+using Siemens.Welrator.HwConfiguration.SecurityNg.Model;
 
 namespace Example
 {
@@ -19,7 +23,12 @@ namespace Example
 
         public static int Run(string[] args)
         {
-            IOpenSslManager manager = (IOpenSslManager)new WorkingContext().DlcManager.Load(s_ManagerClass);
+            // The project, with the security and certificate folders where the manager looks for issuing chains.
+            var context = new WorkingContext();
+            CoreContext project = CorePersistence.CreateProject(context, "Example");
+            IConfigObject security = project.CreateObject("Folder", "SecurityNgFolder", "Security", project.EnvironmentRootObject, ProjectData.Folders);
+            project.CreateObject("Folder", "NcmSec.CertificateFolder", "Certificates", security.CoreObject, SecurityNgElementData.Children);
+            IOpenSslManager manager = (IOpenSslManager)context.DlcManager.Load(s_ManagerClass);
             if (args.Length == 5 && args[1] == "new" && (args[3] == "rsa" || args[3] == "ec"))
             {
                 return New(manager, args[2], args[3] == "rsa" ? CryptoKeyType.RSA : CryptoKeyType.EC, args[4]);
@@ -43,7 +52,7 @@ namespace Example
             ICertificate ca = manager.GenerateSelfSignedCertificate(caTemplate, MessageDigest.Sha256, CipherMode.None, keyType);
 
             ICertificate deviceTemplate = manager.CreateCertificateInstance(commonName);
-            Extend(deviceTemplate, (ExtensionType.BasicConstraints, false, "CA:FALSE"), (ExtensionType.KeyUsage, true, "digitalSignature,keyAgreement"),
+            Extend(deviceTemplate, (ExtensionType.BasicConstraints, false, "CA:FALSE"), (ExtensionType.KeyUsage, true, keyType == CryptoKeyType.RSA ? "digitalSignature,keyEncipherment" : "digitalSignature,keyAgreement"),
                 (ExtensionType.ExtendedKeyUsage, false, "serverAuth,clientAuth"), (ExtensionType.SubjectAltName, false, "DNS:" + commonName),
                 (ExtensionType.SubjectKeyIdentifier, false, "hash"), (ExtensionType.AuthorityKeyIdentifier, false, "keyid:always"));
             ICertificate device = manager.GenerateSignedCertificate(ca, deviceTemplate, MessageDigest.Sha256, CipherMode.None, keyType);
