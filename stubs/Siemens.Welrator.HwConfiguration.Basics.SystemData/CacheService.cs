@@ -13,10 +13,7 @@ namespace Siemens.Welrator.HwConfiguration.Basics.SystemData
     public enum CacheScope
     {
         /// <summary>The engineer's session.</summary>
-        Engineer,
-
-        /// <summary>The project.</summary>
-        Project
+        Engineer
     }
 
     /// <summary>
@@ -74,7 +71,8 @@ namespace Siemens.Welrator.HwConfiguration.Basics.SystemData
     }
 
     /// <summary>
-    /// Keeps entries in memory by reference; an entry is only stored when its serializer DLC can be loaded.
+    /// Keeps entries in memory by reference; an entry is only stored when its serializer DLC can be loaded
+    /// in the service's working context.
     /// </summary>
     public sealed class CacheService : DlcBase, ICacheService
     {
@@ -163,7 +161,8 @@ namespace Siemens.Welrator.HwConfiguration.Basics.SystemData
         {
             lock (m_Serializers)
             {
-                if (className == null)
+                // A detached service has no context to load serializers from.
+                if (className == null || WorkingContext == null)
                 {
                     return null;
                 }
