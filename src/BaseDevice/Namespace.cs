@@ -1,0 +1,4 @@
+// Imported by the HTTPS service contracts; nothing from it is used.
+namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.BaseDevice
+{
+}
