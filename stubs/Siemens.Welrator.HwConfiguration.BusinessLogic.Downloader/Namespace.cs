@@ -1,4 +1,10 @@
-// Stand-in for the host's downloader namespace; imported, nothing from it is used.
+// Stand-in for a namespace of the host that the code imports but takes nothing from.
 namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Downloader
 {
+    /// <summary>
+    /// Makes the namespace exist in the stand-in assembly, so that a using of it compiles.
+    /// </summary>
+    internal static class NamespaceMarker
+    {
+    }
 }
