@@ -14,6 +14,7 @@ namespace Example
             {
                 case "requests": return RequestsCommand.Run(args);
                 case "certificate": return CertificateCommand.Run(args);
+                case "validate": return ValidateCommand.Run(args);
                 default:
                     Console.Error.WriteLine("usage: Example.exe <command> ...  (see README.md)");
                     return 2;

@@ -32,13 +32,13 @@ namespace Ncm.Utilities.Tests.HttpsService
         [Fact]
         public void J20_UnknownCertificateIsAskedForAndAcceptedOnceTheUserAgrees()
         {
-            LoadServiceValidations validations = Validations("SCALANCE S615");
+            LoadServiceValidations validations = Validations("Firewall X1");
             validations.RegisterCertificateValidation();
 
             Assert.False(Connect());
             LoadMessage message = Message();
             Assert.Equal("Security-LoadMessages", message.Category);
-            Assert.Equal(new[] { "SCALANCE S615" }, message.Args);
+            Assert.Equal(new[] { "Firewall X1" }, message.Args);
             Assert.Equal(LoadMessageStatus.LoadMessageWarning, message.ReadyForLoad);
             Assert.True(m_Headline.LookForCategoryLine(s_Line).Expanded);
 
@@ -74,7 +74,7 @@ namespace Ncm.Utilities.Tests.HttpsService
         [Fact]
         public void CertificateTheServiceHoldsIsAcceptedWithoutAsking()
         {
-            Validations("SCALANCE S615").RegisterCertificateValidation();
+            Validations("Firewall X1").RegisterCertificateValidation();
             m_Service.ClientCertificate = new X509Certificate2(s_DeviceCertificate.Value);
 
             Assert.True(Connect());
@@ -87,7 +87,7 @@ namespace Ncm.Utilities.Tests.HttpsService
         [InlineData(false)]
         public void ClientCallbackDecidesInsteadOfTheBuiltInCheck(bool accept)
         {
-            LoadServiceValidations validations = Validations("SCALANCE S615");
+            LoadServiceValidations validations = Validations("Firewall X1");
             X509Certificate seen = null;
             validations.ClientCallBack = (sender, certificate) =>
             {
@@ -106,7 +106,7 @@ namespace Ncm.Utilities.Tests.HttpsService
         [InlineData(false)]
         public void DisposeUnsubscribesAndDisconnects(bool clientCallBack)
         {
-            LoadServiceValidations validations = Validations("SCALANCE S615");
+            LoadServiceValidations validations = Validations("Firewall X1");
             if (clientCallBack)
             {
                 validations.ClientCallBack = (sender, certificate) => true;
