@@ -78,32 +78,17 @@ namespace Ncm.Utilities.Tests.HttpsService
         /// </summary>
         public bool ExistConnectionSync(Uri uri)
         {
-            RequestUrl = uri;
-            Connected = false;
-            if (HttpsRemoteCertificateValidation != null)
-            {
-                foreach (HttpsRemoteCertificateValidation handler in HttpsRemoteCertificateValidation.GetInvocationList())
-                {
-                    Connected |= handler(this, m_DeviceCertificate);
-                }
-            }
-
-            if (!Connected)
-            {
-                HttpsCommunicationAborted?.Invoke(this);
-            }
-
-            return Connected;
+            return Connect(uri, false);
         }
 
         public bool ExistConnectionAsync(Uri uri)
         {
-            return ExistConnectionSync(uri);
+            return Connect(uri, false);
         }
 
         public bool ExistConnectionAsync(Uri uri, bool signalAborted)
         {
-            return ExistConnectionSync(uri);
+            return Connect(uri, signalAborted);
         }
 
         public void Disconnect()
@@ -131,6 +116,26 @@ namespace Ncm.Utilities.Tests.HttpsService
         public IHttpsAsyncResult CreateHttpWAsyncRequest(NameValueCollection nameValue, Dictionary<string, Dictionary<string, byte[]>> uploadFiles) => throw Unsupported();
 
         public Dictionary<string, Dictionary<string, byte[]>> PrepareFilesForTransfer(string fieldName, Dictionary<string, byte[]> filesForTransfer, Dictionary<string, Dictionary<string, byte[]>> nestedFilesForTransfer) => throw Unsupported();
+
+        private bool Connect(Uri uri, bool signalAborted)
+        {
+            RequestUrl = uri;
+            Connected = false;
+            if (HttpsRemoteCertificateValidation != null)
+            {
+                foreach (HttpsRemoteCertificateValidation handler in HttpsRemoteCertificateValidation.GetInvocationList())
+                {
+                    Connected |= handler(this, m_DeviceCertificate);
+                }
+            }
+
+            if (!Connected && signalAborted)
+            {
+                HttpsCommunicationAborted?.Invoke(this);
+            }
+
+            return Connected;
+        }
 
         private static NotSupportedException Unsupported()
         {
