@@ -39,7 +39,7 @@ namespace Example
             using (var validations = new LoadServiceValidations(module, service, headline) { ClientId = s_ClientId, CheckBeforeDownload = new Recheck() })
             {
                 validations.RegisterCertificateValidation();
-                var uri = new Uri("https://192.168.0.1");
+                var uri = new Uri("https://localhost");
                 Console.WriteLine("connect: " + (service.ExistConnectionSync(uri) ? "accepted" : "refused"));
 
                 var line = (LoadMessageCategoryLine)headline.LookForCategoryLine("ConnectOnlines");

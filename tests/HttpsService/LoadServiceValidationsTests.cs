@@ -142,7 +142,7 @@ namespace Ncm.Utilities.Tests.HttpsService
 
         private bool Connect()
         {
-            return m_Service.ExistConnectionSync(new Uri("https://192.168.0.1"));
+            return m_Service.ExistConnectionSync(new Uri("https://localhost"));
         }
 
         private LoadMessage Message()
