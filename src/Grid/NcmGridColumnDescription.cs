@@ -277,7 +277,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
             }
             else
             {
-                GridDebug.Assert(this.m_Header == null, "No header configured in grid column");
+                GridDebug.Assert(this.m_Header != null, "No header configured in grid column");
                 targetGrid.AddColumn(this.m_Header);
                 columnBody = ((IGridElementAccess)targetGrid.Body).Columns[this.m_Header];
                 columnHeader = ((IGridElementAccess)targetGrid.ColumnHeader).Columns[this.m_Header];

@@ -1765,7 +1765,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
                 }
             }
 
-            m_Factory.OnStartSelection(args, SelectionSource.ColumnHeader);
+            m_Factory.OnStartSelection(args, SelectionSource.RowHeader);
         }
 
         /// <summary>
@@ -1781,7 +1781,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
         /// </summary>
         private void OnStartSelectionCell(object sender, SelectEventArgs args)
         {
-            m_Factory.OnSelection(args, SelectionSource.Cell);
+            m_Factory.OnStartSelection(args, SelectionSource.Cell);
         }
 
         /// <summary>

@@ -10,12 +10,14 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
     /// and has the controller customize and configure it, keeps one NcmGridRow per visible item
     /// (filled by the controller, whose property containers are made when a cell is first asked
     /// for), gives the grid each cell's property adapter, and turns the grid's default input row
-    /// and the "Common.Delete" command into the controller's AddDefault and Remove.
+    /// and the "Common.Delete" command into the controller's AddDefault and Remove. Expander,
+    /// tooltip, context-menu and drag events of the grid go to the controller.
     /// </summary>
     internal class NcmGridVirtualView : INcmGridViewData
     {
         private readonly NcmGridController m_Controller;
         private readonly IServiceProvider m_WorkingCtxProvider;
+        private readonly NcmGridItemFactory m_Factory;
 
         /// <summary>
         /// Member name of the property adapter behind each column, by column identifier.
@@ -35,6 +37,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
         {
             this.m_Controller = controller;
             this.m_WorkingCtxProvider = workingCtxProvider;
+            this.m_Factory = factory;
         }
 
         /// <inheritdoc/>
@@ -55,6 +58,13 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
                     grid.Body.GridData = this;
                     grid.CommandTarget = new NcmGridViewCommandTarget(this);
                     grid.Enabled = this.m_Enabled;
+                    grid.ToolTipMessage += this.OnToolTipMessage;
+                    grid.Body.ContextMenuRequested += this.OnBodyContextMenu;
+                    grid.RowHeader.ContextMenuRequested += this.OnRowHeaderContextMenu;
+                    grid.ColumnHeader.ContextMenuRequested += this.OnColumnHeaderContextMenu;
+                    grid.Body.BeginDrag += this.OnBeginDrag;
+                    grid.Body.DragOverCell += this.OnDragOverCell;
+                    grid.Body.DropOnCell += this.OnDropOnCell;
                     this.m_Controller.CustomizeGrid(grid);
                     this.m_Controller.ConfigGrid(grid);
                     grid.Body.GridLayout.DefaultInputRow = this.m_DefaultInputRow;
@@ -64,6 +74,12 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
 
                 return this.m_Grid;
             }
+        }
+
+        /// <inheritdoc/>
+        public string HierarchyColumn
+        {
+            get { return this.m_Factory.HierarchySupported() ? this.m_Factory.HierarchyArrowPosition() : null; }
         }
 
         /// <inheritdoc/>
@@ -225,6 +241,25 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
         }
 
         /// <inheritdoc/>
+        public int HierarchyLevel(object rowIdentifier)
+        {
+            NcmGridRow row = rowIdentifier as NcmGridRow;
+            return row != null && row.Item != null ? row.Item.HierarchyLevel : 0;
+        }
+
+        /// <inheritdoc/>
+        public ExpanderState GetExpanderState(object rowIdentifier)
+        {
+            NcmGridRow row = rowIdentifier as NcmGridRow;
+            if (row == null || !this.m_Controller.HasChildRow(row.Index))
+            {
+                return ExpanderState.None;
+            }
+
+            return this.m_Controller.IsRowExpanded(row.Index) ? ExpanderState.Expanded : ExpanderState.Collapsed;
+        }
+
+        /// <inheritdoc/>
         public void ClearSelection()
         {
             Siemens.Automation.UI.Controls.Grid.Grid grid = this.PeGrid;
@@ -299,6 +334,52 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
 
             this.m_Rows.Clear();
             this.m_ColumnMembers.Clear();
+        }
+
+        private void OnToolTipMessage(object sender, ToolTipMessageEventArgs e)
+        {
+            NcmGridRow row = e.RowIdentifier as NcmGridRow;
+            if (row != null && row.Container != null)
+            {
+                this.m_Controller.GetTooltip(e.ColumnIdentifier, row.Container, e);
+            }
+        }
+
+        private void OnBodyContextMenu(object sender, GridContextMenuEventArgs e)
+        {
+            NcmGridRow row = e.RowIdentifier as NcmGridRow;
+            this.m_Controller.EditContextMenu(e.ContextMenu, row != null ? row.Container : null, e.ColumnIdentifier);
+        }
+
+        private void OnRowHeaderContextMenu(object sender, GridContextMenuEventArgs e)
+        {
+            NcmGridRow row = e.RowIdentifier as NcmGridRow;
+            if (row != null && row.Container != null)
+            {
+                this.m_Controller.EditRowHeaderContextMenu(e.ContextMenu, row.Container);
+            }
+        }
+
+        private void OnColumnHeaderContextMenu(object sender, GridContextMenuEventArgs e)
+        {
+            this.m_Controller.EditColumnHeaderContextMenu(e.ContextMenu, e.ColumnIdentifier);
+        }
+
+        private void OnBeginDrag(object sender, BeginDragEventArgs e)
+        {
+            this.m_Controller.OnDragBegin(e, e.RowIdentifiers.OfType<NcmGridRow>().Select(row => row.Item).ToList());
+        }
+
+        private void OnDragOverCell(object sender, GridDragEventArgs e)
+        {
+            NcmGridRow row = e.RowIdentifier as NcmGridRow;
+            this.m_Controller.OnDragOver(e.DragArgs, row != null ? row.Item : null, e.ColumnIdentifier);
+        }
+
+        private void OnDropOnCell(object sender, GridDragEventArgs e)
+        {
+            NcmGridRow row = e.RowIdentifier as NcmGridRow;
+            this.m_Controller.OnDragDrop(e.DragArgs, row != null ? row.Item : null, e.ColumnIdentifier);
         }
 
         /// <summary>

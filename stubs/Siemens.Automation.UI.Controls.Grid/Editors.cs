@@ -251,7 +251,15 @@ namespace Siemens.Automation.UI.Controls.Grid
         {
             if (commit && !this.Adapter.ReadOnly)
             {
-                this.Adapter.PropertyValue = this.GetEditedValue();
+                object value = this.GetEditedValue();
+                IPropertyValidateValue validator = this.Adapter.GetService(typeof(IPropertyValidateValue)) as IPropertyValidateValue;
+                RolloutInfo errorInfo = new RolloutInfo(string.Empty, ErrorState.Clean);
+                if (validator == null || validator.ValidateValue(value, new PETypeDescriptorContext(null, this.Adapter), CultureInfo.CurrentCulture, errorInfo))
+                {
+                    this.Adapter.PropertyValue = value;
+                }
+
+                this.ObjectAttribute.ErrorInfo = errorInfo;
             }
 
             this.DisposeAttachedSubControls();

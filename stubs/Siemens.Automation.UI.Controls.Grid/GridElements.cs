@@ -240,6 +240,14 @@ namespace Siemens.Automation.UI.Controls.Grid
         internal void SetSelection(Selection selection)
         {
             this.Selection = selection;
+            if (this.m_Element is GridBody)
+            {
+                // Whole rows selected in the body are row selections: the row header holds them too.
+                int columns = this.m_Element.Columns.Count;
+                this.m_Element.Owner.RowHeader.SelectionManager.Selection = new Selection(
+                    selection.SelectionAreaList.Cast<AreaDescription>().Where(area => columns > 0 && area.ColumnIdentifiers.Length == columns));
+            }
+
             this.m_Element.Owner.Invalidate();
         }
 
@@ -274,6 +282,16 @@ namespace Siemens.Automation.UI.Controls.Grid
         public SelectionManager SelectionManager { get; }
 
         internal Grid Owner { get; }
+
+        /// <summary>
+        /// Raised on a right click, to fill the context menu.
+        /// </summary>
+        public event EventHandler<GridContextMenuEventArgs> ContextMenuRequested;
+
+        internal void OnContextMenuRequested(GridContextMenuEventArgs e)
+        {
+            this.ContextMenuRequested?.Invoke(this, e);
+        }
     }
 
     /// <summary>
@@ -300,9 +318,39 @@ namespace Siemens.Automation.UI.Controls.Grid
         /// </summary>
         public GridLayout GridLayout { get; }
 
+        /// <summary>
+        /// Raised when rows begin to be dragged; setting the data object to null refuses the drag.
+        /// </summary>
+        public event EventHandler<BeginDragEventArgs> BeginDrag;
+
+        /// <summary>
+        /// Raised while something is dragged over a cell; handlers set the effect.
+        /// </summary>
+        public event EventHandler<GridDragEventArgs> DragOverCell;
+
+        /// <summary>
+        /// Raised when something is dropped on a cell.
+        /// </summary>
+        public event EventHandler<GridDragEventArgs> DropOnCell;
+
         internal void OnButtonClicked(object rowIdentifier, string columnIdentifier)
         {
             this.ButtonClicked?.Invoke(this, new EditorEventArgs(rowIdentifier, columnIdentifier));
+        }
+
+        internal void OnBeginDrag(BeginDragEventArgs e)
+        {
+            this.BeginDrag?.Invoke(this, e);
+        }
+
+        internal void OnDragOverCell(GridDragEventArgs e)
+        {
+            this.DragOverCell?.Invoke(this, e);
+        }
+
+        internal void OnDropOnCell(GridDragEventArgs e)
+        {
+            this.DropOnCell?.Invoke(this, e);
         }
     }
 
@@ -365,6 +413,10 @@ namespace Siemens.Automation.UI.Controls.Grid
             {
                 this.SortRequested?.Invoke(this, new SortEventArgs(column));
                 this.Owner.Invalidate();
+            }
+            else
+            {
+                this.SelectionManager.SelectByUser(new[] { column.Identifier }, Grid.ColumnHeaderRowIdentifier);
             }
         }
     }

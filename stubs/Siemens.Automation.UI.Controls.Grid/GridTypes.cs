@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using Siemens.Automation.Basics.DataBinding;
 
 namespace Siemens.Automation.UI.Controls.Grid
 {
@@ -61,6 +62,16 @@ namespace Siemens.Automation.UI.Controls.Grid
     }
 
     /// <summary>
+    /// Whether a row shows an expander, and how.
+    /// </summary>
+    public enum ExpanderState
+    {
+        None,
+        Collapsed,
+        Expanded
+    }
+
+    /// <summary>
     /// The data behind a grid's rows. The grid asks it for the rows and their cells.
     /// </summary>
     public interface IViewData
@@ -94,6 +105,21 @@ namespace Siemens.Automation.UI.Controls.Grid
         /// Hides the child rows of a row.
         /// </summary>
         void CollapseRow(object rowIdentifier);
+
+        /// <summary>
+        /// The column that shows the expanders, or null without child rows.
+        /// </summary>
+        string HierarchyColumn { get; }
+
+        /// <summary>
+        /// Depth of a row below its top-level row (0 for top-level rows).
+        /// </summary>
+        int HierarchyLevel(object rowIdentifier);
+
+        /// <summary>
+        /// The expander a row shows.
+        /// </summary>
+        ExpanderState GetExpanderState(object rowIdentifier);
     }
 
     /// <summary>
@@ -123,10 +149,56 @@ namespace Siemens.Automation.UI.Controls.Grid
     /// </summary>
     public class ObjectAttribute
     {
+        private IPropertyAdapter m_PropertyAdapter;
+
         /// <summary>
-        /// The adapter giving the cell's value.
+        /// The adapter giving the cell's value. The cell follows its change events.
         /// </summary>
-        public Siemens.Automation.Basics.DataBinding.IPropertyAdapter PropertyAdapter { get; set; }
+        public IPropertyAdapter PropertyAdapter
+        {
+            get
+            {
+                return this.m_PropertyAdapter;
+            }
+
+            set
+            {
+                if (this.m_PropertyAdapter != null)
+                {
+                    this.m_PropertyAdapter.PropertyChanged -= this.OnPropertyChanged;
+                }
+
+                this.m_PropertyAdapter = value;
+                this.ErrorInfo = null;
+                if (value != null)
+                {
+                    value.PropertyChanged += this.OnPropertyChanged;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The error state the cell shows: the last validation result, or null.
+        /// </summary>
+        public IErrorInfo ErrorInfo { get; internal set; }
+
+        /// <summary>
+        /// The control showing the cell, redrawn when the adapter tells of a change.
+        /// </summary>
+        internal System.Windows.Forms.Control Owner { get; set; }
+
+        private void OnPropertyChanged(object sender, PropertyAdapterUpdateEventArgs e)
+        {
+            if (e.UpdateVisualProperties && e.ErrorInfo != null)
+            {
+                this.ErrorInfo = e.ErrorInfo;
+            }
+
+            if (this.Owner != null)
+            {
+                this.Owner.Invalidate();
+            }
+        }
     }
 
     /// <summary>
@@ -275,10 +347,16 @@ namespace Siemens.Automation.UI.Controls.Grid
         /// <summary>
         /// Creates the arguments.
         /// </summary>
-        public BeginDragEventArgs(System.Windows.Forms.IDataObject dataObject)
+        public BeginDragEventArgs(System.Windows.Forms.IDataObject dataObject, object[] rowIdentifiers)
         {
             this.DataObject = dataObject;
+            this.RowIdentifiers = rowIdentifiers;
         }
+
+        /// <summary>
+        /// The rows dragged.
+        /// </summary>
+        public object[] RowIdentifiers { get; }
 
         /// <summary>
         /// The dragged data; null cancels the drag.
@@ -302,6 +380,86 @@ namespace Siemens.Automation.UI.Controls.Grid
     /// </summary>
     public class ToolTipMessageEventArgs : ToolTipInfoEventArgs
     {
+        /// <summary>
+        /// Creates the arguments.
+        /// </summary>
+        public ToolTipMessageEventArgs(object rowIdentifier, string columnIdentifier)
+        {
+            this.RowIdentifier = rowIdentifier;
+            this.ColumnIdentifier = columnIdentifier;
+        }
+
+        /// <summary>
+        /// The row under the mouse.
+        /// </summary>
+        public object RowIdentifier { get; }
+
+        /// <summary>
+        /// The column under the mouse (the row header's column for the row header).
+        /// </summary>
+        public string ColumnIdentifier { get; }
+    }
+
+    /// <summary>
+    /// Arguments of a drag over or a drop on a cell.
+    /// </summary>
+    public class GridDragEventArgs : EventArgs
+    {
+        /// <summary>
+        /// Creates the arguments.
+        /// </summary>
+        public GridDragEventArgs(System.Windows.Forms.DragEventArgs dragArgs, object rowIdentifier, string columnIdentifier)
+        {
+            this.DragArgs = dragArgs;
+            this.RowIdentifier = rowIdentifier;
+            this.ColumnIdentifier = columnIdentifier;
+        }
+
+        /// <summary>
+        /// The WinForms drag arguments; handlers set their Effect.
+        /// </summary>
+        public System.Windows.Forms.DragEventArgs DragArgs { get; }
+
+        /// <summary>
+        /// The row under the mouse, or null below the rows.
+        /// </summary>
+        public object RowIdentifier { get; }
+
+        /// <summary>
+        /// The column under the mouse, or null.
+        /// </summary>
+        public string ColumnIdentifier { get; }
+    }
+
+    /// <summary>
+    /// Arguments of a context-menu request on a grid element.
+    /// </summary>
+    public class GridContextMenuEventArgs : EventArgs
+    {
+        /// <summary>
+        /// Creates the arguments.
+        /// </summary>
+        public GridContextMenuEventArgs(IContextMenu contextMenu, object rowIdentifier, string columnIdentifier)
+        {
+            this.ContextMenu = contextMenu;
+            this.RowIdentifier = rowIdentifier;
+            this.ColumnIdentifier = columnIdentifier;
+        }
+
+        /// <summary>
+        /// The menu to fill; it is shown when it holds entries.
+        /// </summary>
+        public IContextMenu ContextMenu { get; }
+
+        /// <summary>
+        /// The row clicked, or null for the column header and below the rows.
+        /// </summary>
+        public object RowIdentifier { get; }
+
+        /// <summary>
+        /// The column clicked, or null for the row header.
+        /// </summary>
+        public string ColumnIdentifier { get; }
     }
 
     /// <summary>

@@ -164,6 +164,11 @@ namespace Siemens.Automation.UI.Controls.Grid
             }
         }
 
+        /// <summary>
+        /// The text the last paint drew, or null.
+        /// </summary>
+        internal string DrawnText { get; set; }
+
         internal void Paint(Graphics graphics, Rectangle bounds, object value, Cell cell, Control grid)
         {
             this.Graphics = graphics;
@@ -171,7 +176,16 @@ namespace Siemens.Automation.UI.Controls.Grid
             this.PainterCellData = value;
             this.AssociatedCell = cell;
             this.AssociatedGrid = grid;
+            this.DrawnText = null;
             this.DrawCenterArea();
+        }
+
+        internal int MeasureOptimumWidth(object value, Cell cell, Control grid)
+        {
+            this.PainterCellData = value;
+            this.AssociatedCell = cell;
+            this.AssociatedGrid = grid;
+            return this.OptimumCellWidth;
         }
     }
 
@@ -211,6 +225,7 @@ namespace Siemens.Automation.UI.Controls.Grid
             }
 
             TextRenderer.DrawText(this.m_Painter.Graphics, this.m_Text, this.m_Painter.Font, bounds, SystemColors.WindowText, flags);
+            this.m_Painter.DrawnText = this.m_Text;
             this.ShowCellTip = TextRenderer.MeasureText(this.m_Text, this.m_Painter.Font).Width > bounds.Width;
         }
     }
