@@ -115,7 +115,7 @@ namespace Siemens.Automation.UI.Controls.Grid
     /// </summary>
     public class CellEditor
     {
-        private TextBox m_Editor;
+        private TextBoxBase m_Editor;
 
         /// <summary>
         /// The attribute of the cell being edited.
@@ -169,8 +169,13 @@ namespace Siemens.Automation.UI.Controls.Grid
         /// </summary>
         protected virtual Control CreateEditorControl()
         {
-            this.m_Editor = new TextBox();
+            this.m_Editor = this.NewTextBox();
             return this.m_Editor;
+        }
+
+        internal virtual TextBoxBase NewTextBox()
+        {
+            return new TextBox();
         }
 
         /// <summary>
@@ -285,6 +290,17 @@ namespace Siemens.Automation.UI.Controls.Grid
     /// Edits an IP address.
     /// </summary>
     public class IPAddressCellEditor : CellEditor
+    {
+        internal override TextBoxBase NewTextBox()
+        {
+            return new IPAddressBox();
+        }
+    }
+
+    /// <summary>
+    /// The input field of an IP address.
+    /// </summary>
+    public class IPAddressBox : System.Windows.Forms.TextBox
     {
     }
 
