@@ -28,7 +28,9 @@ namespace Example
             IConfigObject configObject = project.CreateObject("Example.Firewall", string.Empty, "Firewall_1", project.EnvironmentRootObject, RelationId.None);
             configObject.AttributeAccess.AddAnyAttribute<CoreBlob>(s_Blob, typeof(CoreBlob), null, false, true);
             NcmGridContainer seed = new NcmGridContainer(configObject, s_Blob, new RuleFactory());
-            seed.Add(new RuleItem { Name = "Web server", Address = "192.168.0.10", Network = "192.168.0.0/24", Protocol = "tcp", Log = true });
+            seed.Add(new RuleItem { Name = "Web server", Address = "192.168.0.10", Network = "192.168.0.0/24", Protocol = "tcp", Log = true }
+                .Add(new RuleItem { Name = "Web server, HTTP", Address = "192.168.0.10", Network = "192.168.0.0/28", Protocol = "tcp" })
+                .Add(new RuleItem { Name = "Web server, HTTPS", Address = "192.168.0.10", Network = "192.168.0.16/28", Protocol = "tcp", Log = true }));
             seed.Add(new RuleItem { Name = "Name server", Address = "10.0.0.53", Network = "10.0.0.0/8", Protocol = "udp" });
             seed.Add(new RuleItem { Name = "Router", Address = "fe80::1", Network = "fe80::/64", Protocol = "icmp", Log = true });
             seed.WriteToConfigObject();
@@ -51,19 +53,32 @@ namespace Example
                 Application.Run(form);
             }
 
-            foreach (RuleItem item in new NcmGridContainer(configObject, s_Blob, new RuleFactory()).Data.Cast<RuleItem>())
+            foreach (RuleItem item in new NcmGridContainer(configObject, s_Blob, new RuleFactory()).Data.Cast<RuleItem>().SelectMany(item => item.Children.Prepend(item)))
             {
-                Console.WriteLine("{0} | {1} | {2} | {3} | {4}", item.Name, item.Address, item.Network, item.Protocol, item.Log ? "log" : "-");
+                Console.WriteLine("{0}{1} | {2} | {3} | {4} | {5}", new string(' ', 2 * item.HierarchyLevel), item.Name, item.Address, item.Network, item.Protocol, item.Log ? "log" : "-");
             }
 
             return 0;
         }
 
         /// <summary>
-        /// The caller's item: a firewall rule.
+        /// The caller's item: a firewall rule, with the rules it is made of as children.
         /// </summary>
         private sealed class RuleItem : NcmGridItem
         {
+            private readonly List<NcmGridItem> m_Children = new List<NcmGridItem>();
+
+            public override List<NcmGridItem> Children
+            {
+                get { return this.m_Children; }
+            }
+
+            public override bool Expanded { get; set; }
+
+            public override NcmGridItem Parent { get; set; }
+
+            public override int HierarchyLevel { get; set; }
+
             public string Name { get; set; }
 
             public string Address { get; set; }
@@ -74,6 +89,14 @@ namespace Example
 
             public bool Log { get; set; }
 
+            public RuleItem Add(RuleItem child)
+            {
+                child.Parent = this;
+                child.HierarchyLevel = this.HierarchyLevel + 1;
+                this.m_Children.Add(child);
+                return this;
+            }
+
             public override void Serialize(BlobCreator creator)
             {
                 creator.SerializeString(this.Name);
@@ -81,6 +104,8 @@ namespace Example
                 creator.SerializeString(this.Network);
                 creator.SerializeString(this.Protocol);
                 creator.SerializeBool(this.Log);
+                creator.SerializeInt(this.m_Children.Count);
+                this.m_Children.ForEach(child => child.Serialize(creator));
             }
 
             public override bool Deserialize(BlobCreator creator, int version)
@@ -90,6 +115,13 @@ namespace Example
                 this.Network = creator.DeSerializeString();
                 this.Protocol = creator.DeSerializeString();
                 this.Log = creator.DeSerializeBool();
+                for (int count = creator.DeSerializeInt(); count > 0; count--)
+                {
+                    RuleItem child = new RuleItem();
+                    child.Deserialize(creator, version);
+                    this.Add(child);
+                }
+
                 return true;
             }
         }
@@ -107,6 +139,11 @@ namespace Example
             public override int Version()
             {
                 return 1;
+            }
+
+            public override bool HierarchySupported()
+            {
+                return true;
             }
 
             public override NcmGridItem Default()
