@@ -638,9 +638,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Certifica
 					SetAttrOfCfgObj<uint>(configObject, "CertificateID", CurrentCertificateId);
 				}
 			}
-			// The certificate object takes the folder's current id, which after a gap reuse is not
-			// the id just written to the config object.
-			certificate.CertificateId = CurrentCertificateId;
+			certificate.CertificateId = GetAttrFromCfgObj<uint>(configObject, "CertificateID", certificate.CertificateId, false);
 			SetEncryptedAttrOfCfgObj<UInt64>(configObject, "CertificateFeatures", (UInt64)certificate.CertificateFeatures);
 			SetEncryptedAttrOfCfgObj<Int64>(configObject, "CertificateCategory", (Int64)certificate.CertificateCategory);
 			SetEncryptedAttrOfCfgObj<string>(configObject, "CertificateResponsibility",
