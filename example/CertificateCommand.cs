@@ -1,17 +1,22 @@
 // certificate new <common-name> <rsa|ec> <out-dir>: a CA and a device certificate signed by it, written as
 // ca.pem, device.pem (with its key), device.der, device.p12 and ca.crl.
 // certificate read <file> [password]: the certificates found in a PEM, DER or PKCS#12 file.
+// certificate project <file>...: the certificates found in the files, stored in a project with one module; the
+// device certificates (those with an issuing CA among them) are linked to the module with their CA.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security;
 using Siemens.Automation.Basics;
 using Siemens.Automation.DomainModel;
 using Siemens.Automation.ObjectFrame;
 using Siemens.Welrator.HwConfiguration.Basics.Basics;
+using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.ErrorAndWarnings;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSsl;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.Base.Crypt;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.Utils;
+using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities;
 using Siemens.Welrator.HwConfiguration.SecurityNg.Model;
 
 namespace Example
@@ -23,11 +28,14 @@ namespace Example
 
         public static int Run(string[] args)
         {
-            // The project, with the security and certificate folders where the manager looks for issuing chains.
+            // The project, with the security and certificate folders where the manager keeps certificates and looks for issuing chains.
             var context = new WorkingContext();
             CoreContext project = CorePersistence.CreateProject(context, "Example");
+            project.RegisterType("NCM\\SecurityCertificate", SecurityNgCertificateData.FullName, SecurityNgCertificateData.TypeId);
             IConfigObject security = project.CreateObject("Folder", "SecurityNgFolder", "Security", project.EnvironmentRootObject, ProjectData.Folders);
-            project.CreateObject("Folder", "NcmSec.CertificateFolder", "Certificates", security.CoreObject, SecurityNgElementData.Children);
+            IConfigObject folder = project.CreateObject("Folder", "NcmSec.CertificateFolder", "Certificates", security.CoreObject, SecurityNgElementData.Children);
+            folder.AttributeAccess.AddAnyAttribute<uint>("CertificateCurrentID", null, 0u, false, true);
+            folder.AttributeAccess.AddAnyAttribute<int>("ProjectVersionSecurity", null, 1, false, true);
             IOpenSslManager manager = (IOpenSslManager)context.DlcManager.Load(s_ManagerClass);
             if (args.Length == 5 && args[1] == "new" && (args[3] == "rsa" || args[3] == "ec"))
             {
@@ -40,7 +48,14 @@ namespace Example
                 return Read(manager.CreateCertificates(File.ReadAllBytes(args[2]), password));
             }
 
-            Console.Error.WriteLine("usage: certificate new <common-name> <rsa|ec> <out-dir> | certificate read <file> [password]");
+            if (args.Length >= 3 && args[1] == "project")
+            {
+                IConfigObject station = project.CreateObject("Station", "", "Station 1", project.EnvironmentRootObject, RelationId.Children);
+                IConfigObject module = project.CreateObject("Module", "", "CP 1", station.CoreObject, DeviceItemData.Elements);
+                return Project(manager, module.CoreObject, args.Skip(2));
+            }
+
+            Console.Error.WriteLine("usage: certificate new <common-name> <rsa|ec> <out-dir> | certificate read <file> [password] | certificate project <file>...");
             return 2;
         }
 
@@ -95,6 +110,54 @@ namespace Example
             }
 
             return config;
+        }
+
+        private static int Project(IOpenSslManager manager, ICoreObject module, IEnumerable<string> files)
+        {
+            var found = new List<ICertificate>();
+            foreach (string file in files)
+            {
+                int before = found.Count;
+                try
+                {
+                    found.AddRange(manager.CreateCertificates(File.ReadAllBytes(file), null) ?? new List<ICertificate>());
+                }
+                catch (System.Security.Cryptography.CryptographicException)
+                {
+                }
+
+                Console.WriteLine(file + ": " + (found.Count - before) + " certificate(s)");
+            }
+
+            manager.AddCertificates(found, out IList<IErrorAndWarning> messages);
+            foreach (IErrorAndWarning message in messages)
+            {
+                Console.WriteLine(message);
+            }
+
+            List<ICertificate> stored = manager.GetCertificates(CertificateFeatures.All);
+            foreach (ICertificate device in stored)
+            {
+                ICertificate ca = manager.GetCertificateChain(device).Select(issuer => stored.First(item => item.PublicCertificate.SequenceEqual(issuer.PublicCertificate))).FirstOrDefault();
+                if (ca != null)
+                {
+                    device.CertificateCategory = CertificateCategory.DeviceCertificate;
+                    manager.LinkModuleCertificates(module, new[] { device }, out _, ca.CertificateId);
+                }
+            }
+
+            Console.WriteLine();
+            foreach (ICertificate certificate in manager.GetCertificates(CertificateFeatures.All))
+            {
+                IEnumerable<string> chain = manager.GetCertificateChain(certificate).Select(issuer => stored.First(item => item.PublicCertificate.SequenceEqual(issuer.PublicCertificate)))
+                    .Select(issuer => "#" + issuer.CertificateId + " " + issuer.SubjectName);
+                Console.WriteLine("#" + certificate.CertificateId + " " + certificate.SubjectName + (certificate.HasPrivateKey() ? " (with private key)" : string.Empty));
+                Console.WriteLine("  chain:   " + string.Join(" <- ", new[] { "#" + certificate.CertificateId }.Concat(chain)));
+                Console.WriteLine("  modules: " + string.Join(", ", manager.GetAssignedModules(certificate).Select(Helper.GetModuleStationName).DefaultIfEmpty("-")));
+            }
+
+            Console.WriteLine("next id: " + manager.NextId);
+            return 0;
         }
 
         private static int Read(IList<ICertificate> certificates)
