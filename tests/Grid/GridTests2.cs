@@ -416,7 +416,7 @@ namespace Ncm.Utilities.Tests.Grid
         [InlineData("NcmGrid_RowsRefresh", "Host", "Error,Error,TCP")]
         [InlineData("NcmGrid_ColumnRefresh", "Address", "-,Error,TCP")]
         [InlineData("NcmGrid_CellConfig_Hashtable", "Proto", "-,-,tcp/6")]
-        public void SettingsReturnedByASetterUpdateTheNamedCells(string setting, string column, string expected)
+        public void SettingsReturnedByASetterUpdateTheNamedCells(string setting, string? column, string expected)
         {
             HostFactory factory = new HostFactory { BlockedAddress = "10.0.0.1" };
             ItemHashtable value = setting == "NcmGrid_CellConfig_Hashtable" ? new ItemHashtable { { "6", "tcp/6" } }
