@@ -33,9 +33,13 @@ namespace Example
                             results => size = results[AsyncRequestHandler.s_ExecutionResult], RequestOptions.None, null, 60000);
 
                         if (request == null)
+                        {
                             Console.WriteLine("{0}: {1} bytes (cached)", args[i], size);
+                        }
                         else if (request.Wait(30000) && request.State != RequestState.Aborted)
+                        {
                             Console.WriteLine("{0}: {1} bytes (computed)", args[i], size);
+                        }
                         else
                         {
                             Console.WriteLine(request.State == RequestState.Aborted ? "{0}: aborted" : "{0}: no answer", args[i]);

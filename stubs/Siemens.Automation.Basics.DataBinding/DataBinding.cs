@@ -68,15 +68,6 @@ namespace Siemens.Automation.Basics.DataBinding
     /// </summary>
     public interface IUnitTextServiceProvider
     {
-        /// <summary>
-        /// The unit text.
-        /// </summary>
-        object GetUnitText(ITypeDescriptorContext typeContext, CultureInfo cultureInfo);
-
-        /// <summary>
-        /// True if a unit text exists.
-        /// </summary>
-        bool IsUnitAvailable(ITypeDescriptorContext typeContext);
     }
 
     /// <summary>
@@ -133,11 +124,6 @@ namespace Siemens.Automation.Basics.DataBinding
         /// True if the cell may not be edited.
         /// </summary>
         bool ReadOnly { get; }
-
-        /// <summary>
-        /// The property's name.
-        /// </summary>
-        string PropertyName { get; }
 
         /// <summary>
         /// The value shown in the cell; setting it writes the property.

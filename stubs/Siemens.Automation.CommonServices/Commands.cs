@@ -30,23 +30,8 @@ namespace Siemens.Automation.CommonServices
     /// </summary>
     public interface ICommandTarget
     {
-        /// <summary>Gives the macro text of the command.</summary>
-        string CreateMacro(ICommand command);
-
         /// <summary>Executes the command.</summary>
         CommandResult Execute(ICommand command);
-
-        /// <summary>Gives the texts that describe the command.</summary>
-        void GetDescription(ICommand command, out MultiLanguageString simple, out MultiLanguageString detailed, out MultiLanguageString tooltip);
-
-        /// <summary>Gives how an execution of the command is undone.</summary>
-        TargetUndoBehavior GetUndoBehavior(ICommand command);
-
-        /// <summary>Tells whether the target executes the command.</summary>
-        bool IsResponsible(ICommand command);
-
-        /// <summary>Updates the command's menu or button.</summary>
-        bool UpdateCommandUI(ICommand command, ICommandUIUpdate update);
     }
 
     /// <summary>

@@ -72,10 +72,9 @@ namespace Siemens.Automation.CommonServices
     /// </summary>
     public sealed class MessageCell : IMessageCell
     {
-        internal MessageCell(long sequentialNumber, string serviceId, string messageId, DisplayStrategy strategy, MessageCellParameters parameters)
+        internal MessageCell(long sequentialNumber, string messageId, DisplayStrategy strategy, MessageCellParameters parameters)
         {
             SequentialNumber = sequentialNumber;
-            ServiceId = serviceId;
             MessageId = messageId;
             Strategy = strategy;
             Parameters = parameters;
@@ -83,9 +82,6 @@ namespace Siemens.Automation.CommonServices
 
         /// <inheritdoc/>
         public long SequentialNumber { get; }
-
-        /// <summary>Gets the id of the service the message is for.</summary>
-        public string ServiceId { get; }
 
         /// <summary>Gets the message's id.</summary>
         public string MessageId { get; }
@@ -133,7 +129,7 @@ namespace Siemens.Automation.CommonServices
                 throw new ArgumentNullException(nameof(messageId));
             }
 
-            var cell = new MessageCell(Interlocked.Increment(ref m_LastNumber), serviceId, messageId, strategy, parameters);
+            var cell = new MessageCell(Interlocked.Increment(ref m_LastNumber), messageId, strategy, parameters);
             lock (m_Cells)
             {
                 m_Cells.Add(cell);

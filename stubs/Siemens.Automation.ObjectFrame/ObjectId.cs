@@ -20,18 +20,6 @@ namespace Siemens.Automation.ObjectFrame
             m_Value = value;
         }
 
-        /// <summary>Compares two ids.</summary>
-        public static bool operator ==(ObjectId left, ObjectId right)
-        {
-            return left.Equals(right);
-        }
-
-        /// <summary>Compares two ids.</summary>
-        public static bool operator !=(ObjectId left, ObjectId right)
-        {
-            return !left.Equals(right);
-        }
-
         /// <inheritdoc/>
         public bool Equals(ObjectId other)
         {

@@ -39,7 +39,6 @@ namespace Siemens.Automation.UI.Controls.Grid
         /// </summary>
         public Grid(IServiceProvider serviceProvider)
         {
-            this.ServiceProvider = serviceProvider;
             this.GridLayout = new GridLayout(this);
             this.Body = new GridBody(this);
             this.ColumnHeader = new GridColumnHeader(this);
@@ -47,11 +46,6 @@ namespace Siemens.Automation.UI.Controls.Grid
             this.DoubleBuffered = true;
             this.BackColor = SystemColors.Window;
         }
-
-        /// <summary>
-        /// The services of the grid's owner.
-        /// </summary>
-        public IServiceProvider ServiceProvider { get; }
 
         /// <summary>
         /// The cells.

@@ -335,7 +335,7 @@ namespace Siemens.Automation.UI.Controls.Grid
 
         internal void OnButtonClicked(object rowIdentifier, string columnIdentifier)
         {
-            this.ButtonClicked?.Invoke(this, new EditorEventArgs(rowIdentifier, columnIdentifier));
+            this.ButtonClicked?.Invoke(this, new EditorEventArgs(rowIdentifier));
         }
 
         internal void OnBeginDrag(BeginDragEventArgs e)

@@ -303,21 +303,15 @@ namespace Siemens.Automation.UI.Controls.Grid
         /// <summary>
         /// Creates the arguments.
         /// </summary>
-        public EditorEventArgs(object rowIdentifier, string columnIdentifier)
+        public EditorEventArgs(object rowIdentifier)
         {
             this.RowIdentifier = rowIdentifier;
-            this.ColumnIdentifier = columnIdentifier;
         }
 
         /// <summary>
         /// The row of the cell.
         /// </summary>
         public object RowIdentifier { get; }
-
-        /// <summary>
-        /// The column of the cell.
-        /// </summary>
-        public string ColumnIdentifier { get; }
     }
 
     /// <summary>

@@ -2,26 +2,6 @@
 // UI namespaces the library imports without using anything from them.
 using Siemens.Automation.Basics;
 
-namespace Siemens.Automation.UI
-{
-    /// <summary>
-    /// Marks the namespace; a namespace without a type does not reach other assemblies.
-    /// </summary>
-    internal static class NamespaceMarker
-    {
-    }
-}
-
-namespace Siemens.Automation.UI.Controls.Editing
-{
-    /// <summary>
-    /// Marks the namespace; a namespace without a type does not reach other assemblies.
-    /// </summary>
-    internal static class NamespaceMarker
-    {
-    }
-}
-
 namespace Siemens.Automation.UI.Controls.Editing.DataBinding
 {
     /// <summary>

@@ -48,11 +48,6 @@ namespace Siemens.Welrator.HwConfiguration.Basics.SystemData
     /// </summary>
     public interface ICacheObjectSerializer
     {
-        /// <summary>Reads an object.</summary>
-        object Deserialize(Stream stream);
-
-        /// <summary>Writes an object.</summary>
-        void Serialize(object objectToSerialize, Stream stream);
     }
 
     /// <summary>
