@@ -62,10 +62,9 @@ namespace Ncm.Utilities.Tests.Certificates
             return new X509CertificateParser().ReadCertificate(certificate.PublicCertificate);
         }
 
-        internal static AsymmetricKeyParameter PrivateKey(ICertificate certificate, string passPhrase = null)
+        internal static AsymmetricKeyParameter PrivateKey(ICertificate certificate)
         {
-            IPasswordFinder finder = passPhrase == null ? null : new Password(passPhrase);
-            object read = new PemReader(new StringReader(Encoding.UTF8.GetString(certificate.PrivateKey)), finder).ReadObject();
+            object read = new PemReader(new StringReader(Encoding.UTF8.GetString(certificate.PrivateKey))).ReadObject();
             return ((AsymmetricCipherKeyPair)read).Private;
         }
 
@@ -111,21 +110,6 @@ namespace Ncm.Utilities.Tests.Certificates
             }
 
             return secure;
-        }
-
-        private sealed class Password : IPasswordFinder
-        {
-            private readonly string m_Password;
-
-            public Password(string password)
-            {
-                m_Password = password;
-            }
-
-            public char[] GetPassword()
-            {
-                return m_Password.ToCharArray();
-            }
         }
     }
 }

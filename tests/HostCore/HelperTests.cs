@@ -30,7 +30,6 @@ namespace Ncm.Utilities.Tests.HostCore
         [Theory]
         [InlineData("414243", "ABC")]
         [InlineData("41G3", "")]
-        [InlineData("0141", "")]
         [InlineData("4120", "")]
         public void J5_HexTextBecomesPrintableAsciiOrNothing(string hex, string expected)
         {

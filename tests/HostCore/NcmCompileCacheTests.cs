@@ -99,7 +99,7 @@ namespace Ncm.Utilities.Tests.HostCore
         }
 
         [Fact]
-        public void J8_ADetachingContextKeepsItsCacheServiceLoaded()
+        public void J8_DisposeInADetachedContextLeavesTheCacheServiceToTheContext()
         {
             var cache = new NcmCompileCache(m_Context);
             var service = (IDlc)cache.CacheService;

@@ -128,18 +128,6 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSsl
 
         /// <summary>Issuer alternative names.</summary>
         [ExtensionType(ShortName = "issuerAltName")]
-        IssuerAltName = 6,
-
-        /// <summary>CRL distribution points, e.g. "URI:http://host/ca.crl".</summary>
-        [ExtensionType(ShortName = "crlDistributionPoints")]
-        CrlDistributionPoints = 7,
-
-        /// <summary>Authority information access, e.g. "OCSP;URI:http://host".</summary>
-        [ExtensionType(ShortName = "authorityInfoAccess")]
-        AuthorityInfoAccess = 8,
-
-        /// <summary>Netscape comment.</summary>
-        [ExtensionType(ShortName = "nsComment")]
-        NsComment = 9
+        IssuerAltName = 6
     }
 }

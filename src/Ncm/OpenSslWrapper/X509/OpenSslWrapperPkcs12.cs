@@ -94,16 +94,24 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.X509
         /// <returns>True when built.</returns>
         public bool BuildPkcs12Chain(string friendlyName, SecureString pass)
         {
-            m_Store = OpenSslWrapperException.Guard(() =>
+            try
             {
-                Pkcs12Store store = new Pkcs12StoreBuilder()
-                    .SetKeyAlgorithm(PkcsObjectIdentifiers.PbeWithShaAnd3KeyTripleDesCbc)
-                    .SetCertAlgorithm(PkcsObjectIdentifiers.PbeWithShaAnd3KeyTripleDesCbc)
-                    .Build();
-                IEnumerable<OpenSslWrapperX509Cert> chain = new[] { Certificate }.Concat(CaCertificates ?? Enumerable.Empty<OpenSslWrapperX509Cert>());
-                store.SetKeyEntry(friendlyName, new AsymmetricKeyEntry(m_Key.PrivateOrThrow), chain.Select(cert => new X509CertificateEntry(cert.Certificate)).ToArray());
-                return store;
-            });
+                m_Store = OpenSslWrapperException.Guard(() =>
+                {
+                    Pkcs12Store store = new Pkcs12StoreBuilder()
+                        .SetKeyAlgorithm(PkcsObjectIdentifiers.PbeWithShaAnd3KeyTripleDesCbc)
+                        .SetCertAlgorithm(PkcsObjectIdentifiers.PbeWithShaAnd3KeyTripleDesCbc)
+                        .Build();
+                    IEnumerable<OpenSslWrapperX509Cert> chain = new[] { Certificate }.Concat(CaCertificates ?? Enumerable.Empty<OpenSslWrapperX509Cert>());
+                    store.SetKeyEntry(friendlyName, new AsymmetricKeyEntry(m_Key.PrivateOrThrow), chain.Select(cert => new X509CertificateEntry(cert.Certificate)).ToArray());
+                    return store;
+                });
+            }
+            catch (OpenSslWrapperException)
+            {
+                return false;
+            }
+
             m_Password = pass == null ? null : SecUtilities.SecureStringToString(pass).ToCharArray();
             return true;
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Org.BouncyCastle.Asn1;
-using Org.BouncyCastle.Asn1.Misc;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.X509.Extension;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.Base;
@@ -118,24 +117,6 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.X509
                 case "issuerAltName":
                     Oid = X509Extensions.IssuerAlternativeName;
                     return GeneralNamesOf(items);
-
-                case "crlDistributionPoints":
-                    Oid = X509Extensions.CrlDistributionPoints;
-                    return new CrlDistPoint(new[] { new DistributionPoint(new DistributionPointName(GeneralNamesOf(items)), null, null) });
-
-                case "authorityInfoAccess":
-                    Oid = X509Extensions.AuthorityInfoAccess;
-                    return new DerSequence(items.Select(item =>
-                    {
-                        string[] parts = item.Split(new[] { ';' }, 2);
-                        DerObjectIdentifier method = parts[0] == "OCSP" ? X509ObjectIdentifiers.IdADOcsp
-                            : parts[0] == "caIssuers" ? X509ObjectIdentifiers.IdADCAIssuers : new DerObjectIdentifier(parts[0]);
-                        return (Asn1Encodable)new AccessDescription(method, GeneralNameOf(parts[1]));
-                    }).ToArray());
-
-                case "nsComment":
-                    Oid = MiscObjectIdentifiers.NetscapeCertComment;
-                    return new DerIA5String(string.Join(",", items));
 
                 default:
                     return null;

@@ -8,6 +8,8 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.X509
     /// </summary>
     public class OpenSslWrapperX509RevokedCert : OpenSslWrapperBase
     {
+        private bool m_Released;
+
         /// <summary>
         /// Creates an empty entry.
         /// </summary>
@@ -26,11 +28,12 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.X509
         public int RevocationReason { get; set; } = -1;
 
         /// <inheritdoc/>
-        protected override object Native => this;
+        protected override object Native => m_Released ? null : this;
 
         /// <inheritdoc/>
         protected override void Release()
         {
+            m_Released = true;
         }
     }
 }

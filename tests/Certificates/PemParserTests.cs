@@ -2,7 +2,7 @@ using System.Linq;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Certificates.PemParser;
 using Xunit;
 
-namespace Ncm.Utilities.Tests.AsyncRequest
+namespace Ncm.Utilities.Tests.Certificates
 {
     public class PemParserTests
     {
