@@ -38,12 +38,8 @@ namespace Siemens.Automation.CommonServices
         /// <param name="args">The message's arguments, in the order the message defines.</param>
         public MessageCellParameters(object context, params object[] args)
         {
-            Context = context;
             Args = args ?? new object[0];
         }
-
-        /// <summary>Gets the object the message is about.</summary>
-        public object Context { get; }
 
         /// <summary>Gets the message's arguments.</summary>
         public IReadOnlyList<object> Args { get; }

@@ -75,12 +75,5 @@ namespace Siemens.Automation.ObjectFrame
     /// </summary>
     public class ConfigException : Exception
     {
-        /// <summary>
-        /// Initializes a new instance of the <see cref="ConfigException"/> class.
-        /// </summary>
-        public ConfigException(string message)
-            : base(message)
-        {
-        }
     }
 }

@@ -233,7 +233,7 @@ namespace Siemens.Automation.UI.Controls.Grid
                 return null;
             }
 
-            Control control = column.Editor.BeginEdit(attribute, new Cell(column, row), new EditContext(this.CellBounds(rowIndex, column), this));
+            Control control = column.Editor.BeginEdit(attribute, new Cell(column), new EditContext(this.CellBounds(rowIndex, column), this));
             this.m_ActiveEditor = column.Editor;
             control.KeyDown += this.OnEditorKeyDown;
             this.Controls.Add(control);
@@ -373,7 +373,7 @@ namespace Siemens.Automation.UI.Controls.Grid
             for (int i = 0; i < data.RowCount; i++)
             {
                 object row = data.RowFromIndex(i);
-                width = Math.Max(width, column.Painter.MeasureOptimumWidth(this.Value(row, columnIdentifier), new Cell(column, row), this) + this.IndentOf(row, column));
+                width = Math.Max(width, column.Painter.MeasureOptimumWidth(this.Value(row, columnIdentifier), new Cell(column), this) + this.IndentOf(row, column));
             }
 
             if (width > 0)
@@ -399,7 +399,7 @@ namespace Siemens.Automation.UI.Controls.Grid
             using (Bitmap bitmap = new Bitmap(Math.Max(1, column.Width), s_RowHeight))
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {
-                column.Painter.Paint(graphics, new Rectangle(0, 0, bitmap.Width, bitmap.Height), this.Value(row, columnIdentifier), new Cell(column, row), this);
+                column.Painter.Paint(graphics, new Rectangle(0, 0, bitmap.Width, bitmap.Height), this.Value(row, columnIdentifier), new Cell(column), this);
             }
 
             return column.Painter.DrawnText;
@@ -435,7 +435,7 @@ namespace Siemens.Automation.UI.Controls.Grid
                     Rectangle bounds = new Rectangle(x, 0, column.Width, s_RowHeight);
                     graphics.FillRectangle(SystemBrushes.Control, bounds);
                     string arrow = header.SortOrder == ColumnSortOrder.Ascending ? " \u25B2" : header.SortOrder == ColumnSortOrder.Descending ? " \u25BC" : string.Empty;
-                    header.Painter.Paint(graphics, bounds, column.Identifier + arrow, new Cell(header, null), this);
+                    header.Painter.Paint(graphics, bounds, column.Identifier + arrow, new Cell(header), this);
                     graphics.DrawRectangle(SystemPens.ControlDark, bounds);
                 }
 
@@ -466,7 +466,7 @@ namespace Siemens.Automation.UI.Controls.Grid
                     if (column.Painter != null)
                     {
                         Rectangle textBounds = new Rectangle(bounds.Left + indent, bounds.Top, Math.Max(0, bounds.Width - indent), bounds.Height);
-                        column.Painter.Paint(graphics, textBounds, this.Value(row, column.Identifier), new Cell(column, row), this);
+                        column.Painter.Paint(graphics, textBounds, this.Value(row, column.Identifier), new Cell(column), this);
                     }
 
                     ObjectAttribute attribute = this.Attribute(row, column.Identifier);
@@ -481,7 +481,7 @@ namespace Siemens.Automation.UI.Controls.Grid
                 foreach (Column column in this.Body.Columns)
                 {
                     Rectangle bounds = this.CellBounds(count, column);
-                    this.m_FramePainter.Paint(graphics, bounds, column.ShowTextinDefaultInputRow ? column.TextinDefaultInputRowCell : null, new Cell(column, null), this);
+                    this.m_FramePainter.Paint(graphics, bounds, column.ShowTextinDefaultInputRow ? column.TextinDefaultInputRowCell : null, new Cell(column), this);
                     graphics.DrawRectangle(SystemPens.ControlLight, bounds);
                 }
             }
@@ -758,7 +758,7 @@ namespace Siemens.Automation.UI.Controls.Grid
             {
                 Rectangle bounds = new Rectangle(0, this.HeaderHeight + (rowIndex * s_RowHeight), s_RowHeaderWidth, s_RowHeight);
                 graphics.FillRectangle(SystemBrushes.Control, bounds);
-                this.m_FramePainter.Paint(graphics, bounds, text, new Cell(this.RowHeader.Columns[0], null), this);
+                this.m_FramePainter.Paint(graphics, bounds, text, new Cell(this.RowHeader.Columns[0]), this);
                 graphics.DrawRectangle(SystemPens.ControlDark, bounds);
             }
         }

@@ -407,7 +407,7 @@ namespace Siemens.Automation.UI.Controls.Grid
         {
             if (column.ShowCheckBoxInColumnHeader)
             {
-                this.ColumnHeaderCheckBoxClick?.Invoke(this, new ColumnHeaderCheckBoxClickEventArgs(column.Identifier));
+                this.ColumnHeaderCheckBoxClick?.Invoke(this, new ColumnHeaderCheckBoxClickEventArgs());
             }
             else if (this.Sorting && column.Sorting)
             {

@@ -461,18 +461,6 @@ namespace Siemens.Automation.UI.Controls.Grid
     /// </summary>
     public class ColumnHeaderCheckBoxClickEventArgs : EventArgs
     {
-        /// <summary>
-        /// Creates the arguments.
-        /// </summary>
-        public ColumnHeaderCheckBoxClickEventArgs(string columnIdentifier)
-        {
-            this.ColumnIdentifier = columnIdentifier;
-        }
-
-        /// <summary>
-        /// The column clicked.
-        /// </summary>
-        public string ColumnIdentifier { get; }
     }
 
     /// <summary>

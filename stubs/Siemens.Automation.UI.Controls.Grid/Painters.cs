@@ -8,25 +8,19 @@ using Siemens.Automation.Basics;
 namespace Siemens.Automation.UI.Controls.Grid
 {
     /// <summary>
-    /// A cell: its column and row.
+    /// A cell of a column.
     /// </summary>
     public class Cell
     {
-        internal Cell(Column column, object rowIdentifier)
+        internal Cell(Column column)
         {
             this.Column = column;
-            this.RowIdentifier = rowIdentifier;
         }
 
         /// <summary>
         /// The cell's column.
         /// </summary>
         public Column Column { get; }
-
-        /// <summary>
-        /// The cell's row.
-        /// </summary>
-        public object RowIdentifier { get; }
 
         /// <summary>
         /// The column's painter.

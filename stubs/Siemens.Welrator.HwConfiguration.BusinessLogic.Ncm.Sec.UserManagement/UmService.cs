@@ -17,7 +17,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Sec.UserManagement
         public ISet<FunctionRight> AllowedRights { get; } = new HashSet<FunctionRight>((FunctionRight[])Enum.GetValues(typeof(FunctionRight)));
 
         /// <inheritdoc/>
-        public SecUser LoggedInSecUser { get; } = new SecUser(Environment.UserName);
+        public SecUser LoggedInSecUser { get; } = new SecUser();
 
         /// <inheritdoc/>
         public bool IsFunctionAllowed(FunctionRight functionRight)

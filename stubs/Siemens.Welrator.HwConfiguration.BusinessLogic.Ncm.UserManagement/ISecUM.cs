@@ -35,14 +35,6 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.UserManagement
     /// <summary>The signed-in user.</summary>
     public class SecUser
     {
-        /// <summary>Creates the user.</summary>
-        public SecUser(string name)
-        {
-            Name = name;
-        }
-
-        /// <summary>User name.</summary>
-        public string Name { get; }
     }
 
     /// <summary>The user-management service.</summary>
