@@ -4,13 +4,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using Ncm.Utilities.Tests.HttpsService;
 using Siemens.Automation.Basics;
 using Siemens.Automation.DomainServices;
 using Siemens.Automation.ObjectFrame;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.HttpsService;
 using Siemens.Welrator.HwConfiguration.Model;
+using Stubs.HttpsDevice;
 
 namespace Example
 {
@@ -33,7 +34,17 @@ namespace Example
             ICoreObject module = project.CreateObject("Module", "CP", "CP 1", device, Siemens.Automation.DomainModel.DeviceItemData.Elements).CoreObject;
 
             var headline = new LoadMessageHeadline();
-            var certificate = new X509Certificate(File.ReadAllBytes(args[1]));
+            X509Certificate certificate;
+            try
+            {
+                certificate = new X509Certificate(File.ReadAllBytes(args[1]));
+            }
+            catch (CryptographicException)
+            {
+                Console.WriteLine(args[1] + ": no certificate found");
+                return 1;
+            }
+
             Console.WriteLine("device certificate: " + certificate.Subject);
             using (var service = new DeviceHttpsService(certificate))
             using (var validations = new LoadServiceValidations(module, service, headline) { ClientId = s_ClientId, CheckBeforeDownload = new Recheck() })

@@ -68,6 +68,20 @@ namespace Ncm.Utilities.Tests.Certificates
             Assert.Empty(manager.CreateCertificates(p12, (verify, arguments) => "other"));
         }
 
+        [Fact]
+        public void Pkcs12WithoutPassPhrase_ReadsBackWithoutHandler()
+        {
+            IOpenSslManager manager = LoadManager();
+            ICertificate ca = NewCa(manager, CryptoKeyType.RSA);
+            ICertificate device = NewDevice(manager, ca, CryptoKeyType.RSA);
+
+            byte[] p12 = manager.ExportCertificateUsingConfig(device, Config(manager, CertificateExportCoding.P12, true));
+
+            ICertificate read = manager.CreateCertificates(p12, null).Single();
+            Assert.Equal(device.PublicCertificate, read.PublicCertificate);
+            Assert.True(KeyPairMatches(PrivateKey(read), PublicKey(device)));
+        }
+
         [Theory]
         [InlineData(CryptoKeyType.RSA, true)]
         [InlineData(CryptoKeyType.EC, false)]

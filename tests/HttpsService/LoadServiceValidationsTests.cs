@@ -8,6 +8,7 @@ using Siemens.Automation.ObjectFrame;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.Base.Crypt;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.HttpsService;
 using Siemens.Welrator.HwConfiguration.Model;
+using Stubs.HttpsDevice;
 using Xunit;
 
 namespace Ncm.Utilities.Tests.HttpsService

@@ -23,7 +23,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.X509
         private char[] m_Password;
 
         /// <summary>
-        /// Reads a PKCS#12 container. A null <paramref name="handler"/> means the empty password.
+        /// Reads a PKCS#12 container. A null <paramref name="handler"/> reads a container written without a password or with the empty one.
         /// </summary>
         public OpenSslWrapperPkcs12(OpenSslWrapperBio bio, PasswordHandler handler)
             : base(true)
@@ -31,7 +31,8 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.X509
             m_Store = OpenSslWrapperException.Guard(() =>
             {
                 Pkcs12Store store = new Pkcs12StoreBuilder().Build();
-                store.Load(new MemoryStream(bio.Peek()), (handler?.Invoke(false, null) ?? string.Empty).ToCharArray());
+                char[] password = handler?.Invoke(false, null)?.ToCharArray() ?? (Pfx.GetInstance(bio.Peek()).MacData == null ? null : new char[0]);
+                store.Load(new MemoryStream(bio.Peek()), password);
                 return store;
             });
 

@@ -1,6 +1,7 @@
 // Stand-in for the HTTPS communication service that the host hands to the load validation: it plays
 // a device presenting its certificate. Connecting raises HttpsRemoteCertificateValidation with that
-// certificate and connects only when a handler accepts. Shared by the tests and the example.
+// certificate and connects only when a handler accepts. It implements a library interface, so the tests
+// and the example compile it by link, not Stubs.csproj.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -10,7 +11,7 @@ using System.Security.Cryptography.X509Certificates;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.ErrorAndWarnings;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.HttpsService;
 
-namespace Ncm.Utilities.Tests.HttpsService
+namespace Stubs.HttpsDevice
 {
     /// <summary>
     /// Connection to a device that presents the certificate it is given.
