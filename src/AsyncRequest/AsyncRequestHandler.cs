@@ -106,9 +106,14 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.AsyncRequ
             }
 
             // The map lock is released before locking the entry so a slow action does not block
-            // other keys; the entry may already be forgotten by a stop.
+            // other keys; the entry may already be forgotten by a stop. A listener alone makes an
+            // entry without a cache, which comes with the first start.
             lock (data)
             {
+                if (data.Cache == null)
+                {
+                    return false;
+                }
                 action(data.Cache);
                 if (notify)
                 {

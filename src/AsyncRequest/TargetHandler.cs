@@ -259,8 +259,12 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.AsyncRequ
 
             public bool Execute()
             {
+                // Without a callback there is nothing to marshal; the request is delivered at once.
                 if (m_Callback == null)
+                {
+                    Interlocked.CompareExchange(ref m_State, (int)RequestState.Cached, (int)RequestState.Queued);
                     return true;
+                }
 
                 // Returning false defers the callback because it must be marshalled to another
                 // thread.
@@ -688,8 +692,12 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.AsyncRequ
                 m_Timer.Elapsed -= OnTickCheckCache;
                 m_Timer = null;
 
+                // Their clients are aborted too, so no one waits for them for good.
                 foreach (BundledRequest req in m_RequestsToDo)
+                {
                     req.Abort();
+                    req.HandleAbort();
+                }
 
                 m_RequestsToDo.Clear();
 

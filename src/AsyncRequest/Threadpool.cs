@@ -227,7 +227,9 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.AsyncRequ
 
             try
             {
-                while (m_Running)
+                // Runs on after Shutdown until the queue is empty, so work kept by Shutdown with
+                // finish set still runs.
+                while (true)
                 {
                     // Each release wakes one thread; an empty queue after waking means shutdown,
                     // and the thread leaves the loop.

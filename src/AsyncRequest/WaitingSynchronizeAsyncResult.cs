@@ -18,6 +18,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.AsyncRequ
 
         private object m_Result;
         private System.Threading.EventWaitHandle m_EventWaitHandle;
+        private int m_HandleSet;
         Exception m_Exception;
 
         /// <summary>
@@ -96,11 +97,10 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.AsyncRequ
 
         public void SetHandle()
         {
-            // Exchanged to null so the handle is set at most once.
-            System.Threading.EventWaitHandle evt = System.Threading.Interlocked.Exchange(ref m_EventWaitHandle, null);
-
-            if (evt != null)
-                evt.Set();
+            // Flagged so the handle is set at most once, never after EndInvoke closed it; the field
+            // is kept for AsyncWaitHandle and EndInvoke.
+            if (System.Threading.Interlocked.Exchange(ref m_HandleSet, 1) == 0)
+                m_EventWaitHandle.Set();
         }
     }
 }

@@ -50,9 +50,10 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.DeferredE
             // nested inside another: false for the outermost, true for inner ones.
             FireProtectionBeginEvent();
             m_ProtectionLevel++;
+            try
             {
-                // There is no try/finally. If call throws, the level never drops back and later
-                // Deferr calls stay queued for good.
+                // If call throws, the queued calls are left to the next section to end, and the
+                // level still drops back below.
                 call();
                 // The queue is drained at the end of every section, nested ones included, so an
                 // inner section runs calls queued by its outer section too. Calls run while the
@@ -60,9 +61,12 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.DeferredE
                 // same loop.
                 ExecuteDeferredCalls();
             }
-            m_ProtectionLevel--;
-            // End fires after the level drops, so the outermost section reports IsDeferred false.
-            FireProtectionEndEvent();
+            finally
+            {
+                m_ProtectionLevel--;
+                // End fires after the level drops, so the outermost section reports IsDeferred false.
+                FireProtectionEndEvent();
+            }
         }
 
         public void Deferr(Action<bool> deferredCall)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
+using System.Threading.Tasks;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.AsyncRequest;
 using Xunit;
 
@@ -73,6 +74,55 @@ namespace Ncm.Utilities.Tests.AsyncRequest
         }
 
         [Fact]
+        public void J1_ARequestWithoutCallbackEndsCached()
+        {
+            m_Handler.AddBehaviour("b", null, (t, r, p) => r, null);
+
+            IRequestController request = m_Handler.PostRequest("b", "T", "R", null, RequestOptions.None, null, 1000);
+
+            Assert.True(request.Wait(s_Timeout));
+            Assert.Equal(RequestState.Cached, request.State);
+        }
+
+        [Fact]
+        public void J1_ShutdownWithFinishRunsTheQueuedWork()
+        {
+            var pool = new Threadpool(1, 1, ThreadPriority.Normal);
+            var started = new ManualResetEventSlim();
+            var gate = new ManualResetEventSlim();
+            int runs = 0;
+            // The first item holds the only thread until Shutdown asks it to abort.
+            pool.Enqueue(new Item(() => { started.Set(); gate.Wait(s_Timeout); Interlocked.Increment(ref runs); }, gate));
+            pool.Enqueue(new Item(() => Interlocked.Increment(ref runs), gate));
+            pool.Enqueue(new Item(() => Interlocked.Increment(ref runs), gate));
+            Assert.True(started.Wait(s_Timeout));
+
+            pool.Shutdown(true);
+            pool.Dispose();
+
+            Assert.Equal(3, runs);
+        }
+
+        [Fact]
+        public async Task J1_ShutdownAbortsTheRequestsStillQueued()
+        {
+            var handler = new AsyncRequestHandler(1, 1, ThreadPriority.Normal);
+            var started = new ManualResetEventSlim();
+            var gate = new ManualResetEventSlim();
+            handler.AddBehaviour("b", null, (t, r, p) => { started.Set(); return gate.Wait(s_Timeout); }, null);
+            handler.PostRequest("b", "T", "R1", d => { }, RequestOptions.None, null, 1000);
+            Assert.True(started.Wait(s_Timeout));
+            IRequestController queued = handler.PostRequest("b", "T", "R2", d => { }, RequestOptions.None, null, 1000);
+            var waited = Task.Run(() => { bool ended = queued.Wait(s_Timeout); gate.Set(); return ended; });
+
+            handler.Shutdown();
+            handler.Dispose();
+
+            Assert.True(await waited);
+            Assert.Equal(RequestState.Aborted, queued.State);
+        }
+
+        [Fact]
         public void J2_WaitOnTheGuiThreadRunsTheCallbackThere()
         {
             using (var gui = new GuiThread())
@@ -90,6 +140,20 @@ namespace Ncm.Utilities.Tests.AsyncRequest
         }
 
         [Fact]
+        public void J2_TheWaitHandleOfACompletedInvocationIsSignalled()
+        {
+            using (var gui = new GuiThread())
+            {
+                WaitingSynchronizeInvoke invoker = WaitingSynchronizeInvoke.WrapInvoker(gui);
+                IAsyncResult result = invoker.BeginInvoke((Func<int>)(() => 42), null);
+                Assert.True(SpinWait.SpinUntil(() => result.IsCompleted, s_Timeout));
+
+                Assert.True(result.AsyncWaitHandle.WaitOne(0));
+                Assert.Equal(42, invoker.EndInvoke(result));
+            }
+        }
+
+        [Fact]
         public void J3_CyclicRequestFillsItsCacheAndGoesOnAfterAnAbortedTick()
         {
             int preparations = 0;
@@ -97,6 +161,8 @@ namespace Ncm.Utilities.Tests.AsyncRequest
             m_Handler.AddBehaviour("b", (t, r) => Interlocked.Increment(ref preparations) == 1 ? null : new object[0], (t, r, p) => r, null);
             var events = new BlockingCollection<CyclingRequestChangeEventArgs>();
             m_Handler.RegisterOnCyclicRequest("T", "id", (s, e) => events.Add(e));
+            // A listener alone gives no cache to access.
+            Assert.False(m_Handler.AccessCache("T", "id", c => Assert.NotNull(c), false));
             var cyclic = new Counter();
 
             m_Handler.DoCyclicRequest("b", "T", "id", cyclic, null);
@@ -135,6 +201,16 @@ namespace Ncm.Utilities.Tests.AsyncRequest
                 cache["n"] = results[AsyncRequestHandler.s_ExecutionResult];
             }
             public void RequestCyclingStopped(Dictionary<string, object> cache) { StoppedWith = cache; }
+        }
+
+        private class Item : WorkItem
+        {
+            private readonly Action m_Action;
+            private readonly ManualResetEventSlim m_OnAbort;
+            public Item(Action action, ManualResetEventSlim onAbort) { m_Action = action; m_OnAbort = onAbort; }
+            public override void Execute() { m_Action(); }
+            public override void HandleException(Exception exception) { }
+            public override void Abort(EventWaitHandle condition, bool letFinish) { m_OnAbort.Set(); }
         }
     }
 }

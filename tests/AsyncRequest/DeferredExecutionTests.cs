@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.DeferredExecution;
 using Xunit;
@@ -31,6 +32,19 @@ namespace Ncm.Utilities.Tests.AsyncRequest
                 "body", "second deferred=True", "end nested=False",
                 "outside deferred=False"
             }, log);
+        }
+
+        [Fact]
+        public void J4_ASectionThatThrowsStillEnds()
+        {
+            var log = new List<string>();
+            var deferral = new Deferral();
+            deferral.OnProtectionEnd = (s, e) => log.Add("end");
+
+            Assert.Throws<InvalidOperationException>(() => deferral.Protect(() => { throw new InvalidOperationException(); }));
+            deferral.Deferr(b => log.Add("after deferred=" + b));
+
+            Assert.Equal(new[] { "end", "after deferred=False" }, log);
         }
     }
 }
