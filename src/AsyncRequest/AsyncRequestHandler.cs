@@ -434,6 +434,18 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.AsyncRequ
 
         public void Shutdown()
         {
+            KeyValuePair<object, string>[] cyclicKeys;
+            lock (m_SyncObject)
+            {
+                cyclicKeys = m_CyclicRequests.Keys.ToArray();
+            }
+            // Cyclic requests are stopped first, outside the map lock as their stop callbacks
+            // run, so their timers post nothing more to the handlers.
+            foreach (KeyValuePair<object, string> key in cyclicKeys)
+            {
+                StopCyclicRequest(key.Key, key.Value, false);
+            }
+
             lock (m_SyncObject)
 			{
 				foreach(TargetHandler handler in m_TargetHandlers.Values)

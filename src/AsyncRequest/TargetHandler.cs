@@ -849,8 +849,9 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.AsyncRequ
 
         private void OnTickCheckCache(object sender, System.Timers.ElapsedEventArgs e)
         {
-            // Stopped while working so slow passes do not overlap; restarted at the end.
-            m_Timer.Stop();
+            // Stopped while working so slow passes do not overlap; restarted at the end. A tick
+            // that runs after Shutdown finds no timer.
+            m_Timer?.Stop();
             // Check queue for items where LastRequest + ReturnLifetime is smaller than current Ticks
 
             if (m_Cache.Count > 0)
@@ -901,7 +902,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.AsyncRequ
                 }
             }
 
-            m_Timer.Start();
+            m_Timer?.Start();
         }
 
         private class MyWorkItem : WorkItem

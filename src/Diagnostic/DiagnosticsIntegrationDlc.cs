@@ -154,12 +154,12 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Diagnosti
         /// <param name="attributeEventHandler">The event which will be called after attribute value is gotten.</param>
         public void AsyncGetAttribute(ICoreObject onlineCore, String attributeName, EventHandler<AcfOnlineAccessEventArgsBase> attributeEventHandler)
         {
-            // An async request for a device whose modules name no extension is dropped without a
-            // call to the handler, so a caller waiting on that event gets no reply.
+            // An async request for a device whose modules name no extension throws, as the sync
+            // path does, since no handler would ever be called for it.
             var real = GetRealExtension(onlineCore);
             if (real == null)
             {
-                return;
+                throw new NotSupportedException();
             }
             real.AsyncGetAttribute(onlineCore, attributeName, attributeEventHandler);
         }
@@ -174,8 +174,8 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Diagnosti
         /// <param name="value">The attribute value, if OnlineAccessResult is OnlineAccessResult.Ok</param>
         public OnlineAccessResult GetAttribute(ICoreObject onlineCore, String attributeName, out object value)
         {
-            // The sync path throws NotSupportedException when no extension is found, whereas
-            // AsyncGetAttribute returns quietly and SupportsAttribute returns false.
+            // The sync and async paths throw NotSupportedException when no extension is found,
+            // whereas SupportsAttribute returns false.
             var real = GetRealExtension(onlineCore);
             if (real != null)
             {
