@@ -200,7 +200,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Certifica
 		public IList<ICoreObject> GetCertificates(CertificateFeatures certificateFeatures)
 		{
 			List<ICoreObject> l = new List<ICoreObject>();
-			foreach (var certificate in AllCertificates)
+			foreach (var certificate in AllCertificates ?? Enumerable.Empty<ICoreObject>())
 			{
 				var feat = GetDecryptedAttrFromCfgObj<ulong>(certificate.GetConfigObject(), "CertificateFeatures", 0);
 				// HasFlag is called on the requested features with the stored value as argument,
@@ -221,7 +221,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Certifica
 		/// <returns>The certificate, that has the given certificate ID.</returns>
 		public ICoreObject GetCertificate(UInt32 certificateId)
 		{
-			ICoreObjectCollection coreObjects = AllCertificates;
+			IEnumerable<ICoreObject> coreObjects = AllCertificates ?? Enumerable.Empty<ICoreObject>();
 			ICoreObject toReturn = null;
 			foreach (var certificate in coreObjects)
 			{
@@ -245,7 +245,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Certifica
 		/// <returns>The certificate, that has the same certificate.</returns>
 		public ICoreObject GetCertificate(string certAsPem)
 		{
-			ICoreObjectCollection coreObjects = AllCertificates;
+			IEnumerable<ICoreObject> coreObjects = AllCertificates ?? Enumerable.Empty<ICoreObject>();
 			ICoreObject toReturn = null;
 			foreach (var certificate in coreObjects)
 			{
@@ -547,8 +547,16 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Certifica
 			if (UserManagement.LoggedInSecUser == null) { return defaultValue; }
 
 			// The stored text is expected to be Base64; a plain value written while no user was
-			// logged in would not decode here.
-			byte[] toDec = Convert.FromBase64String(encryptedValue);
+			// logged in does not decode and gives the default value.
+			byte[] toDec;
+			try
+			{
+				toDec = Convert.FromBase64String(encryptedValue);
+			}
+			catch (FormatException)
+			{
+				return defaultValue;
+			}
 			T dec;   // use default value, if decryption fails
 			if (UserManagement.Decrypt<T>(toDec, out dec, SecurityLevel.Detail) == CryptReturnCode.Success)
 			{

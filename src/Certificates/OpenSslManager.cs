@@ -272,7 +272,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Certifica
                 importedCerts.Clear();
 
                 errorAndWarnings = ewErrors;
-                return errorAndWarnings.Count == 0;
+                return !errorAndWarnings.Any(errorAndWarning => errorAndWarning.Severity != Severity.Information);
             }
         }
 
@@ -1180,7 +1180,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Certifica
                 foreach (ICertificate certificate in certificates)
                 {
                     ICoreObject coreObject = CertCreator.GetCertificate(certificate.CertificateId);
-                    IConfigBase certificateConfigObject = coreObject.GetConfigObject();
+                    IConfigBase certificateConfigObject = coreObject?.GetConfigObject();
                     // Release link without deleting the certificate
                     if ((coreObject != null) && linkedModules.Contains(certificateConfigObject))
                     {

@@ -272,6 +272,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.HttpsServ
                 // The accepted certificate is stored on the service so the next connection matches
                 // it by raw bytes without asking again.
                 communicationService.ClientCertificate = new X509Certificate2(remoteCertificate);
+                communicationService.AcceptRemoteCertificate = true;
                 if (serverValidationLine != null)
                 {
                     // The pending question is removed from the load dialog once the certificate is

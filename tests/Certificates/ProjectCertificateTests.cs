@@ -54,7 +54,7 @@ namespace Ncm.Utilities.Tests.Certificates
             ca.CertificateFeatures = (CertificateFeatures)2;
             device.CertificateFeatures = (CertificateFeatures)1;
 
-            m_Manager.AddCertificates(new[] { ca, device }, out IList<IErrorAndWarning> messages);
+            Assert.True(m_Manager.AddCertificates(new[] { ca, device }, out IList<IErrorAndWarning> messages));
 
             Assert.Equal(new[] { Message(nameof(ErrorMessageResource.CaCertificateAdded), ca.CommonName), Message(nameof(ErrorMessageResource.CertificateAdded), device.CommonName) },
                 messages.Select(message => message.Text));
@@ -97,6 +97,30 @@ namespace Ncm.Utilities.Tests.Certificates
             ICertificate stored = Assert.Single(m_Manager.GetCertificates(CertificateFeatures.All));
             Assert.Equal(1u, stored.CertificateId);
             Assert.Equal(withKey.PrivateKey, stored.PrivateKey);
+        }
+
+        [Fact]
+        public void J15_AFeaturesValueStoredUnencryptedReadsAsNoFeatures()
+        {
+            (ICertificate ca, _) = NewPair();
+            ca.CertificateFeatures = (CertificateFeatures)2;
+            m_Manager.AddCertificates(new[] { ca }, out _);
+            // the plain default, as a certificate object holds it when it was saved with no user signed in
+            CertificateObject(1).GetConfigObject().AttributeAccess.SetAnyAttribute<string>("CertificateFeatures", "0");
+
+            Assert.Equal(CertificateFeatures.None, m_Manager.GetCertificateById(1).CertificateFeatures);
+            Assert.Single(m_Manager.GetCertificates(CertificateFeatures.All));
+        }
+
+        [Fact]
+        public void J15_AProjectWithoutCertificateFolderHasNoCertificates()
+        {
+            var context = new WorkingContext();
+            CorePersistence.CreateProject(context, "Empty");
+            var manager = (IOpenSslManager)context.DlcManager.Load(CertificateTestHost.s_ManagerClass);
+
+            Assert.Empty(manager.GetCertificates(CertificateFeatures.All));
+            Assert.Null(manager.GetCertificateById(1));
         }
 
         [Fact]

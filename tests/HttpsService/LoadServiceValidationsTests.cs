@@ -50,6 +50,7 @@ namespace Ncm.Utilities.Tests.HttpsService
 
             Assert.True(Connect());
             Assert.True(m_Service.Connected);
+            Assert.True(m_Service.AcceptRemoteCertificate);
             Assert.Null(m_Headline.LookForCategoryLine(s_Line));
             Assert.Equal(s_DeviceCertificate.Value, m_Service.ClientCertificate.GetRawCertData());
         }
@@ -79,6 +80,7 @@ namespace Ncm.Utilities.Tests.HttpsService
             m_Service.ClientCertificate = new X509Certificate2(s_DeviceCertificate.Value);
 
             Assert.True(Connect());
+            Assert.True(m_Service.AcceptRemoteCertificate);
             Assert.Null(m_Headline.LookForCategoryLine(s_Line));
             Assert.Empty(m_Checks.ClientIds);
         }
