@@ -930,7 +930,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Certifica
                                 using (OpenSslWrapperX509RevokedCert revoked = new OpenSslWrapperX509RevokedCert())
                                 {
 
-                                    if (Int32.TryParse(revokedCert.Key.SerialNumber, System.Globalization.NumberStyles.HexNumber, System.Globalization.NumberFormatInfo.CurrentInfo, out int serialNumber))
+                                    if (System.Numerics.BigInteger.TryParse("0" + revokedCert.Key.SerialNumber, System.Globalization.NumberStyles.HexNumber, System.Globalization.NumberFormatInfo.CurrentInfo, out System.Numerics.BigInteger serialNumber))
                                     {
                                         revoked.SerialNumber = serialNumber;
 }

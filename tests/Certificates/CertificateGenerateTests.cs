@@ -123,5 +123,19 @@ namespace Ncm.Utilities.Tests.Certificates
             Assert.Equal(ca.ValidFrom, x509.ThisUpdate.ToUniversalTime());
             Assert.Equal(2, x509.Version);
         }
+
+        [Fact]
+        public void Crl_ListsASerialLongerThan32Bits()
+        {
+            IOpenSslManager manager = LoadManager();
+            ICertificate ca = NewCa(manager, CryptoKeyType.RSA);
+            ICertificate imported = manager.CreateCertificateInstance("imported", false);
+            imported.SerialNumber = "9A0B1C2D3E4F5061728394A5B6C7D8E9F0";
+
+            IX509Crl crl = manager.GenerateSignedCrl(ca, new Dictionary<ICertificate, DateTime> { { imported, DateTime.UtcNow } }, MessageDigest.Sha256);
+
+            X509CrlEntry entry = new X509CrlParser().ReadCrl(crl.X509CrlAsDer.ToArray()).GetRevokedCertificates().Single();
+            Assert.Equal(new BigInteger(imported.SerialNumber, 16), entry.SerialNumber);
+        }
     }
 }

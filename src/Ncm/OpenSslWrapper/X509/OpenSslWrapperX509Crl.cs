@@ -17,7 +17,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.X509
     /// </summary>
     public class OpenSslWrapperX509Crl : OpenSslWrapperBase, IX509Crl
     {
-        private readonly List<(int Serial, DateTime Date, int Reason)> m_Entries = new List<(int Serial, DateTime Date, int Reason)>();
+        private readonly List<(System.Numerics.BigInteger Serial, DateTime Date, int Reason)> m_Entries = new List<(System.Numerics.BigInteger Serial, DateTime Date, int Reason)>();
         private readonly List<OpenSslWrapperX509Extension> m_Extensions = new List<OpenSslWrapperX509Extension>();
         private X509Name m_Issuer;
         private DateTime m_LastUpdate;
@@ -92,7 +92,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.X509
                 foreach (var entry in m_Entries)
                 {
                     // The generator's reason 0 means "no reason extension".
-                    generator.AddCrlEntry(BigInteger.ValueOf(entry.Serial), SignatureFactory.Utc(entry.Date), Math.Max(entry.Reason, 0));
+                    generator.AddCrlEntry(new BigInteger(entry.Serial.ToString()), SignatureFactory.Utc(entry.Date), Math.Max(entry.Reason, 0));
                 }
 
                 foreach (OpenSslWrapperX509Extension extension in m_Extensions)

@@ -19,7 +19,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.OpenSslWrapper.X509
         }
 
         /// <summary>Serial number of the revoked certificate.</summary>
-        public int SerialNumber { get; set; }
+        public System.Numerics.BigInteger SerialNumber { get; set; }
 
         /// <summary>When the certificate was revoked.</summary>
         public DateTime RevocationDate { get; set; }
