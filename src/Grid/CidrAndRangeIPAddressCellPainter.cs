@@ -414,9 +414,9 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
                                 if (!String.IsNullOrEmpty(cellTextParts[4]))
                                 {
                                     strBuilder.Append(" /   ");
-                                    // The prefix is clamped to at most 32. Non-numeric text throws
-                                    // from UInt32.Parse, and a negative value cannot occur after
-                                    // that parse.
+                                    // The prefix is clamped to at most 32. Only digits reach here, so
+                                    // a run past the unsigned 32-bit range is clamped as well, and a
+                                    // negative value cannot occur.
                                     ValidateValueForCidrIPv4(ref cellTextParts[4]);
                                     strBuilder.Append(cellTextParts[4]);
                                 }
@@ -493,11 +493,13 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
 
         private void ValidateValueForCidrIPv4(ref string partStrings)
         {
-            if ((UInt32.Parse(partStrings)) < 0)
+            uint prefix;
+            bool parsed = UInt32.TryParse(partStrings, out prefix);
+            if (parsed && prefix < 0)
             {
                 partStrings = "0";
             }
-            else if ((UInt32.Parse(partStrings)) > 32)
+            else if (!parsed || prefix > 32)
             {
                 partStrings = "32";
             }

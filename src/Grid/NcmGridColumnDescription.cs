@@ -377,9 +377,9 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
             }
 
             // Caption
-            if (this.Caption != null && targetGrid.ColumnHeader != null && targetGrid.ColumnHeader.CaptionItems[this.m_Header, 0] != null && targetGrid.ColumnHeader.CaptionItems[this.m_Header, 0].Content != null)
+            if (this.Caption != null && targetGrid.ColumnHeader != null && targetGrid.ColumnHeader.CaptionItems[this.UsedHeader, 0] != null && targetGrid.ColumnHeader.CaptionItems[this.UsedHeader, 0].Content != null)
             {
-                targetGrid.ColumnHeader.CaptionItems[this.m_Header, 0].Content.WriteAttribute(this.Caption);
+                targetGrid.ColumnHeader.CaptionItems[this.UsedHeader, 0].Content.WriteAttribute(this.Caption);
             }
         }
 
@@ -605,7 +605,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
                 }
             }
             
-            if (this.m_ComboHashBackwards != null)
+            if (this.m_ComboHashBackwards != null && intern != null)
             {
                 return this.m_ComboHashBackwards[intern];
             }

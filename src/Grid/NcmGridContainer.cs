@@ -82,7 +82,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
         {
             // Requests that the changes be stored, with no parameters and no commit method.
             var arg = new NcmGridCommitEventArgs(null, true, false);
-            CommitEvent(sender, arg);
+            CommitEvent?.Invoke(sender, arg);
         }
 
         public void Commit(object sender, object parameters, bool store, CommitChangesDelegate commitMethod)
@@ -91,7 +91,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
             {
                 CommitChanges = commitMethod
             };
-            CommitEvent(sender, arg);
+            CommitEvent?.Invoke(sender, arg);
         }
 
         public void Add(NcmGridItem item)
@@ -383,7 +383,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
 
             // store is false because the data came from the config object and is already stored.
             // The undo flag is passed on so listeners can tell undo changes apart.
-            CommitEvent(sender, new NcmGridCommitEventArgs(null, false, oca.CreatedDuringUndo));
+            CommitEvent?.Invoke(sender, new NcmGridCommitEventArgs(null, false, oca.CreatedDuringUndo));
         }
         #endregion
 
@@ -401,9 +401,15 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
 
         private void Dispose(bool disposing)
         {
-            // A repeated Dispose does nothing. After disposal Data and ConfigObject return null.
+            // A repeated Dispose does nothing. After disposal Data and ConfigObject return null,
+            // and the container no longer listens to the config object.
             if (disposing && !m_IsDisposed)
             {
+                if (m_ListeningClients > 0)
+                {
+                    m_ConfigObject.Events.ObjectChanged -= OnConfigObjectChanged;
+                    m_ListeningClients = 0;
+                }
                 m_ConfigObject = null;
                 if (m_Content != null)
                 {

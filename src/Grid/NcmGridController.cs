@@ -1445,7 +1445,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
                             gc.Container.UpdateAll();
                         }
                     }
-                    cont.UpdateAllExcept(ga.Column);
+                    cont.UpdateAllExcept(GetColName(ga.Column));
                 }
                 else if ("NcmGrid_ColumnRefresh" == setting)
                 {

@@ -69,10 +69,9 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
 					System.Collections.Hashtable standardValuesCollection = Hashtable;
 					for (IDictionaryEnumerator iEnumerator = standardValuesCollection.GetEnumerator(); iEnumerator.MoveNext();)
 					{
-						// The key lookup is a linear scan calling Equals on the getter result,
-						// which throws if the getter returns null; when no key matches, the raw
-						// internal value is shown.
-						if (convertObject.Equals(iEnumerator.Key))
+						// The key lookup is a linear scan comparing the getter result with each
+						// key; when no key matches, the raw internal value (or null) is shown.
+						if (Equals(convertObject, iEnumerator.Key))
 						{
 							convertObject = iEnumerator.Value;
 							break;
@@ -362,18 +361,18 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
 						return namedValue.ToString();
 					}
 					// display text (string or MultiLanguageString) used - return it, to keep input text and visible display text equal! (not used 1st time, 2nd call by the first ConvertTo (GetStandardValues))
-					if (stringValue != null)
+					if (stringValue != null || mlsValue != null)
 					{
-						return stringValue;
+						return value.ToString();
 					}
 					// custom value is used - display text is used
 					else
 					{
 						// Any other value is taken as an internal key and turned into its display
 						// text, or an empty string when the key is unknown.
-						if (m_Hashtable.ContainsKey(value))
+						if (value != null && m_Hashtable.ContainsKey(value))
 						{
-							return m_Hashtable[value];
+							return m_Hashtable[value]?.ToString();
 						}
 						return string.Empty;
 					}
@@ -397,7 +396,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
 					// custom value is used - display text is used
 					else
 					{
-						if (m_Hashtable.ContainsKey(value))
+						if (value != null && m_Hashtable.ContainsKey(value))
 						{
 							return m_Hashtable[value];
 						}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
 {
@@ -42,7 +43,8 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
             // min starts above any valid index and max at 0, so the first found index sets both.
             int min = all.Count;
             int max = 0;
-            int selCnt = selected.Count;
+            // Only items found in all count, so foreign items cannot make a gap look like a block.
+            int selCnt = selected.Count(all.Contains);
             List<T> DelList = new List<T>();
 
             foreach (T item in selected)
@@ -69,9 +71,8 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
                 if (max >= min + selCnt)
                 {
                     block = false;
-                    // Stopping early means any foreign items after this point are neither flagged
-                    // nor queued for removal.
-                    break;
+                    // The walk goes on, so foreign items after this point are still flagged and
+                    // queued for removal.
                 }
             }
 
@@ -82,8 +83,7 @@ namespace Siemens.Welrator.HwConfiguration.BusinessLogic.Ncm.Utilities.Grid
                     this.m_Content.Remove(item);
                 }
 
-                // Foreign items have been removed from Content, so the flag is reset. Foreign
-                // items still count toward selCnt, which loosens the block test.
+                // Foreign items have been removed from Content, so the flag is reset.
                 this.ContainsForeign = false;
             }
 

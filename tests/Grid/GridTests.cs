@@ -136,6 +136,26 @@ namespace Ncm.Utilities.Tests.Grid
         }
 
         [Fact]
+        public void ACommitOrAnOutsideWriteWithNoSubscriberPassesAndADisposedContainerStopsListening()
+        {
+            NcmGridContainer alone = new NcmGridContainer(this.m_ConfigObject, s_Blob, new RuleFactory(), true, true);
+            alone.ListenToChange = true;
+            alone.Commit(this);
+            NcmGridContainer disposed = new NcmGridContainer(this.m_ConfigObject, s_Blob, new RuleFactory(), true, true);
+            List<NcmGridCommitEventArgs> commits = new List<NcmGridCommitEventArgs>();
+            disposed.ListenToChange = true;
+            disposed.CommitEvent += (sender, e) => commits.Add(e);
+            disposed.Dispose();
+
+            NcmGridContainer outside = new NcmGridContainer(this.m_ConfigObject, s_Blob, new RuleFactory());
+            outside.Data.RemoveAt(0);
+            outside.WriteToConfigObject();
+
+            Assert.Equal(new[] { "beta:False" }, Texts(alone));
+            Assert.Empty(commits);
+        }
+
+        [Fact]
         public void J22_TheControlShowsOneRowPerItemWithTheItemsValues()
         {
             Siemens.Automation.UI.Controls.Grid.Grid grid = this.Show(new RuleFactory());

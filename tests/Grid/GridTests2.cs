@@ -365,6 +365,18 @@ namespace Ncm.Utilities.Tests.Grid
             Assert.Empty(query.Rows.Content);
         }
 
+        [Fact]
+        public void ASelectionIsABlockByItsKnownItemsAndClearingDropsEveryForeignItem()
+        {
+            List<string> all = new List<string> { "a", "b", "c" };
+            NcmGridSelection<string> kept = new NcmGridSelection<string>(new[] { "a", "c", "x" }, all, false);
+            Assert.False(kept.IsBlock);
+            Assert.True(kept.ContainsForeign);
+            NcmGridSelection<string> cleared = new NcmGridSelection<string>(new[] { "a", "c", "x" }, all, true);
+            Assert.Equal(new[] { "a", "c" }, cleared.Content);
+            Assert.True(new NcmGridSelection<string>(new[] { "x", "b", "c" }, all, true).IsBlock);
+        }
+
         [Theory]
         [InlineData(false, true, "UDP,TCP,ESP")]
         [InlineData(true, false, "TCP,UDP,ESP")]
@@ -382,6 +394,20 @@ namespace Ncm.Utilities.Tests.Grid
 
             Assert.Equal("17", this.Stored()[0].Proto);
             Assert.Equal("UDP", grid.GetDisplayText(0, "Proto"));
+        }
+
+        [Fact]
+        public void ADropDownConvertsAKeyOrAMultiLanguageTextToTextAndShowsAnUnsetCellEmpty()
+        {
+            NcmGridColumnDescription column = new NcmGridColumnDescription { Header = "Proto" };
+            column.SetStyleDropDown();
+            column.AddListItem("TCP", "6");
+            NcmGridHashAdapter adapter = new NcmGridHashAdapter(column, new HostItem(), i => ((HostItem)i).Proto, null);
+            Assert.Null(adapter.PropertyValue);
+            adapter.ReplaceHashtable(new ItemHashtable { { 6, new MultiLanguageString("TCP") } }, false);
+            Assert.Equal("TCP", (string)adapter.TypeConverter.ConvertTo(6, typeof(string)));
+            Assert.Equal("TCP", (string)adapter.TypeConverter.ConvertTo(new MultiLanguageString("TCP"), typeof(string)));
+            Assert.Null(adapter.PropertyValue);
         }
 
         [Fact]
@@ -439,6 +465,8 @@ namespace Ncm.Utilities.Tests.Grid
 
             Assert.Equal(expected, new[] { grid.GetDisplayText(0, "Network"), grid.GetDisplayText(1, "Network") });
             Assert.Null(grid.GetDisplayText(2, "Network"));
+            grid.Body.GridData.GetObjectAttribute(grid.Body.GridData.RowFromIndex(0), "Network").PropertyAdapter.PropertyValue = "10.0.0.0/4294967296";
+            Assert.Equal(expected[0], grid.GetDisplayText(0, "Network"));
 
             grid.FitColumnWidth("Network");
             using (System.Drawing.Graphics graphics = grid.CreateGraphics())
@@ -501,6 +529,13 @@ namespace Ncm.Utilities.Tests.Grid
             grid.RequestContextMenu(2, null);
             grid.RequestContextMenu(-1, "Address");
             Assert.Equal(new[] { "menu alpha Proto", "row menu beta", "header menu Address" }, factory.Calls);
+
+            NcmGridColumnDescription column = new NcmGridColumnDescription { MultiLanguageHeader = new MultiLanguageString("Name", typeof(HostTexts)), Caption = "Name of the host" };
+            using (Siemens.Automation.UI.Controls.Grid.Grid other = new Siemens.Automation.UI.Controls.Grid.Grid(this.m_Context))
+            {
+                column.ConfigGrid(other);
+                Assert.Equal("Name of the host", other.ColumnHeader.CaptionItems["Host", 0].Content.Text);
+            }
         }
 
         [Fact]
